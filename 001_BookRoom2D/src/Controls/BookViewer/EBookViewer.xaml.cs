@@ -1,0 +1,365 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using BookRoom2D.Windows;
+using System.Windows.Threading;
+using System.ComponentModel;
+using System.Collections.Generic;
+using System.Windows.Ink;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Animation;
+using System.Windows.Automation.Peers;
+using System.Windows.Markup;
+using System.ComponentModel.Design;
+
+namespace BookRoom2D.Controls.BookViewer
+{
+    /// <summary>
+    /// Interaction logic for EBookViewer.xaml
+    /// </summary>
+    public partial class EBookViewer : FlowDocumentReader, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    {
+        PageLoader pageLoader;
+        public int PageNum;
+        public int ChapterIndex;
+
+        #region Pages
+
+        public List<UIElement> Pages = new List<UIElement>();
+
+        #endregion
+        #region Construct
+
+        int _gotoPage = -1;
+        /// <summary>
+        /// Reassigned by every page command. The animation and page-turned handlers use whatever it
+        /// last held, so they assume a page command has already run.
+        /// </summary>
+        FlowDocumentPageViewer _TwoPageViewer;
+
+        public EBookViewer()
+        {
+            InitializeComponent();
+            CreateCommandBindings();
+            // A relative path resolves against the process working directory. The first chapter is
+            // loaded as soon as the control is built.
+            pageLoader = new PageLoader(@"..\..\..\..\EType\Resource\packfile\sh.epub");
+            Document = pageLoader.GetCurrentChapter();
+        }
+
+        private void OnLastPageCommand()
+        {
+        }
+
+        protected virtual void OnNextPageCommand()
+        {
+            // Relies on the template part PART_ContentHost hosting a FlowDocumentPageViewer.
+            Decorator viewerHost = GetTemplateChild("PART_ContentHost") as Decorator;
+            _TwoPageViewer = viewerHost.Child as FlowDocumentPageViewer;
+
+            if (_TwoPageViewer != null)
+            {
+                UIElement nextContainer;
+
+                // Inside a chapter the page turns with an animation. At the chapter's end the next
+                // chapter replaces Document with no animation. A null chapter leaves the reader
+                // where it is.
+                if (CanGoToNextPage)
+                {
+                    // The sheets are filled from the page containers before NextPage moves the
+                    // viewer, so the turning sheet is built from what was on screen before the
+                    // turn.
+                    RefreshSheetsContent();
+                    AnimateToNextPage(false, 500);
+                    _TwoPageViewer.NextPage();
+
+                    nextContainer = _TwoPageViewer.Template.FindName("pagecontainer1", _TwoPageViewer) as UIElement;
+                    // Stays hidden while the sheet turns. OnRightPageTurned makes it visible
+                    // again.
+                    nextContainer.Visibility = Visibility.Hidden;
+                }
+                else
+                {
+                    FlowDocument nextChapter = pageLoader.GoNextChapter();
+                    if (nextChapter != null)
+                    {
+                        Document = nextChapter;
+                    }
+                }
+            }
+        }
+
+        protected virtual void OnPreviousPageCommand()
+        {
+            Decorator viewerHost = GetTemplateChild("PART_ContentHost") as Decorator;
+            _TwoPageViewer = viewerHost.Child as FlowDocumentPageViewer;
+
+            if (_TwoPageViewer != null)
+            {
+                UIElement nextContainer;
+
+                if (CanGoToPreviousPage)
+                {
+                    RefreshSheetsContent();
+                    AnimateToPreviousPage(false, 500);
+                    _TwoPageViewer.PreviousPage();
+
+                    nextContainer = _TwoPageViewer.Template.FindName("pagecontainer2", _TwoPageViewer) as UIElement;
+                    // Stays hidden during the turn. OnLeftPageTurned makes it visible again.
+                    nextContainer.Visibility = Visibility.Hidden;
+                }
+                else
+                {
+                    FlowDocument nextChapter = pageLoader.GoPreviousChapter();
+                    if (nextChapter != null)
+                    {
+                        Document = nextChapter;
+                    }
+                }
+            }
+        }
+
+        public void CountCompleteHandler(object sender, AsyncCompletedEventArgs e)
+        {
+
+        }
+
+        public void GetPageNumberCompletedHandler(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Turns the right sheet from a right-hand corner. It returns silently if the template
+        /// lacks either sheet.
+        /// </summary>
+        public void AnimateToNextPage(bool fromTop, int duration)
+        {
+            BookPage view1;
+            BookPage view2;
+
+            view1 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            view2 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            if (view1 == null || view2 == null)
+            {
+                return;
+            }
+
+            // Ensure sheets are visible before starting animation
+            view1.Visibility = Visibility.Visible;
+            view2.Visibility = Visibility.Visible;
+
+            // The right sheet is raised above the left so its curl covers it.
+            Panel.SetZIndex(view1, 0);
+            Panel.SetZIndex(view2, 1);
+            view2.AutoTurnPage(fromTop ? CornerOrigin.TopRight : CornerOrigin.BottomRight, duration);
+        }
+
+        public void AnimateToPreviousPage(bool fromTop, int duration)
+        {
+            BookPage view1;
+            BookPage view2;
+
+            view1 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            view2 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            if (view1 == null || view2 == null)
+            {
+                return;
+            }
+
+            // Ensure sheets are visible before starting animation
+            view1.Visibility = Visibility.Visible;
+            view2.Visibility = Visibility.Visible;
+
+            // This mirrors AnimateToNextPage: the left sheet is raised and turns from a left-hand
+            // corner.
+            Panel.SetZIndex(view2, 0);
+            Panel.SetZIndex(view1, 1);
+            view1.AutoTurnPage(fromTop ? CornerOrigin.TopLeft : CornerOrigin.BottomLeft, duration);
+        }
+
+        /// <summary>
+        /// Each sheet has three presenters. The left sheet takes pagecontainer1, then the old
+        /// containers F1 and F2. The right sheet takes pagecontainer2 to pagecontainer4. It returns
+        /// early only when a sheet is missing, so the page presenters and containers are expected
+        /// to exist.
+        /// </summary>
+        private void RefreshSheetsContent()//本函数用于替换书页的内容
+        {
+            BookPage sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            if (sheet0 == null)
+            {
+                return;
+            }
+            BookPage sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            if (sheet1 == null)
+            {
+                return;
+            }
+
+            ContentPresenter Lfirst = sheet0.FindName("page0") as ContentPresenter;
+            ContentPresenter Lsencond = sheet0.FindName("page1") as ContentPresenter;
+            ContentPresenter Lthird = sheet0.FindName("page2") as ContentPresenter;
+
+            ContentPresenter Rfirst = sheet1.FindName("page0") as ContentPresenter;
+            ContentPresenter Rsencond = sheet1.FindName("page1") as ContentPresenter;
+            ContentPresenter Rthird = sheet1.FindName("page2") as ContentPresenter;
+
+
+            Visibility sheet0V = Visibility.Visible;
+            Visibility sheet1V = Visibility.Visible;
+
+            // Both right corners are switched back on at every refresh.
+            sheet1.IsTopRightCornerEnabled = true;
+            sheet1.IsBottomRightCornerEnabled = true;
+
+            Visibility Lfirstv = Visibility.Visible;
+            Visibility Lsenceondv = Visibility.Visible;
+            Visibility Lthirdv = Visibility.Visible;
+
+            Visibility Rfirstv = Visibility.Visible;
+            Visibility Rsencondv = Visibility.Visible;
+            Visibility Rthirdv = Visibility.Visible;
+
+            //get old container
+            UIElement oldContainerLV1 = _TwoPageViewer.Template.FindName("pagecontainerF2", _TwoPageViewer) as UIElement;
+            UIElement oldContainerLV2 = _TwoPageViewer.Template.FindName("pagecontainerF1", _TwoPageViewer) as UIElement;
+            //get new container
+            UIElement newContainerLV1 = _TwoPageViewer.Template.FindName("pagecontainer1", _TwoPageViewer) as UIElement;
+            UIElement newContainerLV2 = _TwoPageViewer.Template.FindName("pagecontainer2", _TwoPageViewer) as UIElement;
+            UIElement newContainerRV1 = _TwoPageViewer.Template.FindName("pagecontainer3", _TwoPageViewer) as UIElement;
+            UIElement newContainerRV2 = _TwoPageViewer.Template.FindName("pagecontainer4", _TwoPageViewer) as UIElement;
+
+            Lfirst.Content = new PageVisualHost(newContainerLV1);
+            Lsencond.Content = new PageVisualHost(oldContainerLV2);
+            Lthird.Content = new PageVisualHost(oldContainerLV1);
+            sheet0.IsEnabled = true;
+
+            Rfirst.Content = new PageVisualHost(newContainerLV2);
+            Rsencond.Content = new PageVisualHost(newContainerRV1);
+            Rthird.Content = new PageVisualHost(newContainerRV2);
+
+            sheet0.Visibility = sheet0V;
+            sheet1.Visibility = sheet1V;
+            Lfirst.Visibility = Lfirstv;
+            Lsencond.Visibility = Lsenceondv;
+            Lthird.Visibility = Lthirdv;
+
+            Rfirst.Visibility = Rfirstv;
+            Rsencond.Visibility = Rsencondv;
+            Rthird.Visibility = Rthirdv;
+        }
+
+        /// <summary>
+        /// After a left turn ends, both animation sheets are hidden and the container hidden by
+        /// OnPreviousPageCommand is shown again.
+        /// </summary>
+        private void OnLeftPageTurned(object sender, RoutedEventArgs args)
+        {
+            BookPage sheet0;
+            BookPage sheet1;
+            sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+
+            sheet0.Visibility = Visibility.Hidden;
+            sheet1.Visibility = Visibility.Hidden;
+
+            UIElement nextContainer;
+            nextContainer = _TwoPageViewer.Template.FindName("pagecontainer2", _TwoPageViewer) as UIElement;
+            nextContainer.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// This mirrors OnLeftPageTurned for the container hidden by OnNextPageCommand.
+        /// </summary>
+        private void OnRightPageTurned(object sender, RoutedEventArgs args)
+        {
+            BookPage sheet0;
+            BookPage sheet1;
+            sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+
+            sheet0.Visibility = Visibility.Hidden;
+            sheet1.Visibility = Visibility.Hidden;
+
+            UIElement nextContainer;
+            nextContainer = _TwoPageViewer.Template.FindName("pagecontainer1", _TwoPageViewer) as UIElement;
+            nextContainer.Visibility = Visibility.Visible;
+        }
+
+
+        #endregion
+
+        private void OnNextPageButtonClick(object sender, RoutedEventArgs args)
+        {
+            OnNextPageCommand();
+        }
+
+        private void OnPreviousPageButtonClick(object sender, RoutedEventArgs args)
+        {
+            OnPreviousPageCommand();
+        }
+
+        /// <summary>
+        /// Binds four navigation commands to one handler. Only NextPage and PreviousPage have any
+        /// effect there.
+        /// </summary>
+        private void CreateCommandBindings()
+        {
+            CommandBindings.Add(new CommandBinding(NavigationCommands.NextPage,
+                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+            CommandBindings.Add(new CommandBinding(NavigationCommands.PreviousPage,
+                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+            CommandBindings.Add(new CommandBinding(NavigationCommands.FirstPage,
+                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+            CommandBindings.Add(new CommandBinding(NavigationCommands.LastPage,
+                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+        }
+
+        /// <summary>
+        /// FlowDocumentReader执行命令时会调用本函数
+        /// </summary>
+        private void ExecutedRoutedEventHandler(object target, ExecutedRoutedEventArgs args)
+        {
+            // Empty branches leave those commands without effect when they arrive here.
+            if (args.Command == SwitchViewingModeCommand)
+            {
+            }
+            else if (args.Command == ApplicationCommands.Find)
+            {
+            }
+            else if (args.Command == ApplicationCommands.Print)
+            {
+            }
+            else if (args.Command == ApplicationCommands.CancelPrint)
+            {
+            }
+            else if (args.Command == NavigationCommands.IncreaseZoom)
+            {
+            }
+            else if (args.Command == NavigationCommands.DecreaseZoom)
+            {
+            }
+            else if (args.Command == NavigationCommands.PreviousPage)
+            {
+                OnPreviousPageCommand();
+            }
+            else if (args.Command == NavigationCommands.NextPage)
+            {
+                OnNextPageCommand();
+            }
+            else if (args.Command == NavigationCommands.FirstPage)
+            {
+            }
+            else if (args.Command == NavigationCommands.LastPage)
+            {
+            }
+        }
+
+        private static void CanExecuteRoutedEventHandler(object target, CanExecuteRoutedEventArgs args)
+        {
+        }
+    }
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using BookRoom2D.Controls.BookViewer;
+using BookRoom2D.Windows;
+using BookRoomLib.Windows.Splash;
+
+namespace BookRoom2D.Controls
+{
+	/// <summary>
+	/// Provides a UserControl that implements a "book" used by the
+	/// application.
+	/// </summary>
+	public partial class SoftCoverBook
+	{
+		#region Priavte Member Vars
+
+		private BookViewer.MultiPageViewer _bookViewer;
+		private bool _isFirstLoad = true;
+
+		#endregion // Member Vars
+
+		#region Construction
+
+		/// <summary>
+		/// Constructs an instance of SoftCoverBook.
+		/// </summary>
+		public SoftCoverBook()
+		{
+		    try
+		    {
+				// InitializeComponent() is generated from the XAML, and
+				// sets up the look of the Control.
+				InitializeComponent();
+		    }
+		    catch (Exception ex)
+		    {
+		        // A failure to load the XAML is reported and swallowed, so construction still
+		        // completes.
+		        MessageWindow.Show(ex.Message);
+		    }
+		}
+
+		#endregion // Construction
+
+		#region Properities
+
+		/// <summary>
+		/// Gets the BookViewer from the Template.
+		/// </summary>
+		public BookViewer.MultiPageViewer BookViewer
+		{
+			get { return _bookViewer; }
+		}
+
+		/// <summary>
+		/// Gets/sets the BookSource for this Cover. This is a
+		/// dependency property, to allow the Viewer to be
+		/// data bound 
+		/// </summary>
+		public string BookSource
+		{
+			get { return (string) GetValue(BookSourceProperty); }
+			// XAML and bindings set BookSourceProperty directly without passing through this
+			// setter, so they open no book here. OnLoad opens the initial value.
+			set
+			{
+				SetValue(BookSourceProperty, value);
+				OpenBook(value);
+			}
+		}
+
+		#endregion // Properties
+
+		#region Public Methods
+
+		/// <summary>
+		/// This requires OnApplyTemplate to have set _bookViewer. Null or empty paths, including
+		/// the empty default, are ignored.
+		/// </summary>
+		private void OpenBook(string bookpath)
+		{
+			if (string.IsNullOrEmpty(bookpath))
+				return;
+			var splash = new LoadingWindow{Owner = System.Windows.Application.Current.MainWindow};
+			Splasher.Splash = splash;
+			Splasher.ShowSplash();
+			// Set the new book source
+			Splasher.Message = "Closing book contents...";
+			_bookViewer.CloseBook();
+			splash.SetProgress(50);
+			// Pumping the dispatcher lets the splash repaint between the blocking close and load
+			// calls.
+			DispatcherHelper.DoEvents();
+
+			Splasher.Message = "Loading book contents...";
+			// The old book is closed before the new source is assigned.
+			_bookViewer.BookSource = bookpath;
+			splash.SetProgress(90);
+			DispatcherHelper.DoEvents();
+
+			Splasher.Message = "Loading book Complete";
+			splash.SetProgress(90);
+			Splasher.CloseSplash();
+		}
+
+		#endregion // Public Methods
+
+		#region Overrides/events on Construction
+
+		/// <summary>
+		/// Called when the Template is constructed. Ties in
+		/// with the methods above.
+		/// </summary>
+		public override void OnApplyTemplate()
+		{
+			// Make sure our Template is applied.
+			base.OnApplyTemplate();
+
+			// Check for the viewer's presence.
+		    // Get the user control from the template.
+            _bookViewer = Template.FindName("BookViewer", this) as MultiPageViewer;
+			// A template without an element named "BookViewer" is rejected here rather than
+			// failing later in OpenBook.
+			if (_bookViewer == null)
+				throw new Exception("SoftCoverBook Template missing BookViewer!");
+		}
+
+		private void OnLoad(object sender, RoutedEventArgs e)
+		{
+			// Loaded can fire again whenever the control rejoins the visual tree. The flag makes
+			// the book open only on the first load.
+			if (_isFirstLoad)
+			{
+				_isFirstLoad = false;
+				OpenBook(BookSource);
+			}
+		}
+
+		#endregion // Overrides/Events on Construction
+
+		#region Dependency Properties
+
+		/// <summary>
+		/// Provides the BookSource property shared with the MultiPageViewer.
+		/// </summary>
+		public static readonly DependencyProperty BookSourceProperty =
+			 DependencyProperty.Register(
+			 "BookSource",
+			 typeof(string),
+			 typeof(SoftCoverBook),
+			 new PropertyMetadata(""));
+
+		#endregion // Dependency Properties
+	}
+}
