@@ -82,7 +82,7 @@ namespace BookRoom2D
             CommandBindings.Add(new CommandBinding(FullScreenCommand, btnFullScreen_Click));
             CommandBindings.Add(new CommandBinding(BookShelfCommand, btnBookShelf_Click));
             CommandBindings.Add(new CommandBinding(ContentsCommand, ContentsExecuted, ContentsCanExecute));
-            CommandBindings.Add(new CommandBinding(OptionCommand, OpenBookExecuted));
+            CommandBindings.Add(new CommandBinding(OptionCommand, OptionButton_Click));
             CommandBindings.Add(new CommandBinding(AboutCommand, AboutButton_Click));
             CommandBindings.Add(new CommandBinding(AddDecorationCommand, AddDecoration_Click));
             CommandBindings.Add(new CommandBinding(ShelfControl.BookSelected, BookSelectedExecuted));
@@ -116,7 +116,7 @@ namespace BookRoom2D
 
         private void DeleteBookCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (TransitionBox.Content == BookRoomCanvas)
+            if (TransitionBox.Content == BookRoomCanvasVisual)
             {
                 e.CanExecute = false;
                 return;
@@ -257,7 +257,7 @@ namespace BookRoom2D
 
         private void ImportBookCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (TransitionBox.Content == BookRoomCanvas)
+            if (TransitionBox.Content == BookRoomCanvasVisual)
             {
                 e.CanExecute = false;
                 return;
@@ -636,7 +636,7 @@ namespace BookRoom2D
 
         private void ContentsExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if (_myBook.BookViewer.BookSource != null)
+            if (!string.IsNullOrEmpty(_myBook.BookViewer.BookSource))
             {
                 Windows.ContentsWindow contentsWindow = new Windows.ContentsWindow(_myBook.BookViewer.BookSource)
                 {

@@ -1,11 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using BookRoom2D.Common.DragDrop;
-using BookRoom2D.Characters;
 using BookRoom2D.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using BookRoom2D.Resources;
 namespace BookRoom2D.Controls.BookShelf
 {
     public partial class ShelfControl : UserControl

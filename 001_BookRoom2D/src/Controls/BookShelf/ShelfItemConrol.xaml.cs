@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Media;
 using System;
 using System.Windows.Shapes;
-using Petzold.MedianCut;
 using System.Windows.Media.Animation;
 
 namespace BookRoom2D.Controls.BookShelf

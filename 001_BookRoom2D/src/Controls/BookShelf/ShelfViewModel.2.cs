@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using BookRoomLib.Windows.Splash;
-using BookRoomLib.Windows.Animation;
 using System.Windows.Input;
 using BookRoom2D.Windows;
 
@@ -288,7 +287,7 @@ namespace BookRoom2D.Controls.BookShelf
             return this.ShelfPath;
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        protected override event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -6,8 +6,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows.Threading;
 
-using BookRoom2D.Helpers;
-using BookRoom2D.Resources;
 using BookRoom2D.Windows;
 
 namespace BookRoom2D.Controls.BookShelf

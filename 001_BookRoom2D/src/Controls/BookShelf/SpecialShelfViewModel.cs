@@ -2,7 +2,6 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using BookRoomLib.Windows.Splash;
-using BookRoomLib.Windows.Animation;
 using BookRoom2D.Windows;
 
 namespace BookRoom2D.Controls.BookShelf
@@ -17,7 +16,7 @@ namespace BookRoom2D.Controls.BookShelf
         /// </summary>
         public abstract void Update();
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        protected override event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual void OnPropertyChanged(string propertyName)
         {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Resources;
 using System.Windows.Controls;
-using BookRoom2D.Utilities;
 
 using System.Windows.Forms;
 
@@ -66,7 +65,7 @@ namespace BookRoom2D.Controls.Decorations
             OpenFileDialog dlg = new OpenFileDialog
             {
                 AutoUpgradeEnabled = true,
-                Filter = "Supported Ebooks(*.epub,*.txt,*.chm,*.htm,*.rtf)|*.epub;*.txt;*.chm;*.htm;*.rtf|All Files (*.*)|*.*"
+                Filter = "Images(*.jpg,*.png,*.bmp,*.gif)|*.jpg;*.jpeg;*.png;*.bmp;*.gif|All Files (*.*)|*.*"
             };
 
             // Only OK stores the chosen path. Cancelling leaves PhotoSource unchanged.

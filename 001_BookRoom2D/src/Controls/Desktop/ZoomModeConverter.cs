@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using BookRoom2D.Common.ZoomBoxPanel;
+using static BookRoom2D.Common.ZoomBoxPanel;
 
 namespace BookRoom2D.Controls.Desktop
 {
