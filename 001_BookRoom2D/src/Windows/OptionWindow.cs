@@ -111,9 +111,9 @@ namespace BookRoom2D.Windows
             if (Settings.Default.PageLineHeight == -1)
                 this.cbPageLineHeight.SelectedItem = Double.NaN;
             else
-                this.cbPageLineHeight.SelectedItem = Settings.Default.PageLineHeight;
+                this.cbPageLineHeight.SelectedItem = (int) Settings.Default.PageLineHeight;
 
-            this.cbPageMargin.SelectedItem = Settings.Default.PageMargin;
+            this.cbPageMargin.SelectedItem = (int) Settings.Default.PageMargin;
             this.ckTextBold.IsChecked = Settings.Default.BookTextBold;
 
             if (Settings.Default.PageTexture == null)

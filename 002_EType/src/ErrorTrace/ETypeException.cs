@@ -14,5 +14,15 @@ namespace EType.ErrorTrace
         public ETypeException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        /// <summary>
+        /// Make an exception and push it into ExceptionTrace, ready to be thrown
+        /// </summary>
+        internal static ETypeException Trace(string message, Exception innerException = null)
+        {
+            ETypeException exception = new ETypeException(message, innerException);
+            ExceptionTrace.Instance.Push(exception);
+            return exception;
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace EType.FileMgr
 {
     /// <summary>
@@ -7,10 +9,28 @@ namespace EType.FileMgr
     public abstract class Converter
     {
         /// <summary>
-        /// Convert the text of a source to FlowDocument XAML text
+        /// Namespace of the XAML the converters write
         /// </summary>
-        /// <param name="content">the source's text</param>
-        /// <param name="basePath">folder or path inside the book that relative links start from</param>
-        public abstract string ConvertToXaml(string content, string basePath);
+        protected const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+
+        /// <summary>
+        /// Characters that XML cannot hold
+        /// </summary>
+        private static readonly Regex InvalidXmlChars = new Regex(@"[\x00-\x08\x0B\x0C\x0E-\x1F\uFFFE\uFFFF]");
+
+        /// <summary>
+        /// Convert a source file to FlowDocument XAML text
+        /// </summary>
+        /// <param name="path">the source file on disk</param>
+        /// <param name="rootPath">the book's folder on disk: links inside the book are made relative to it</param>
+        public abstract string ConvertToXaml(string path, string rootPath);
+
+        /// <summary>
+        /// Text without the characters that XML cannot hold
+        /// </summary>
+        protected static string XmlText(string text)
+        {
+            return InvalidXmlChars.Replace(text, "");
+        }
     }
 }

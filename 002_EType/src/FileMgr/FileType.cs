@@ -23,6 +23,10 @@ namespace EType.FileMgr
         public const string MimeXbap = "application/x-ms-xbap";
         public const string MimeOther = "application/octet-stream";
         public const string MimeRtf = "application/rtf";
+        // Book containers, and the content type of EPUB chapters
+        public const string MimeEpub = "application/epub+zip";
+        public const string MimeChm = "application/vnd.ms-htmlhelp";
+        public const string MimeXhtml = "application/xhtml+xml";
 
         private static FileType _instance;
 
@@ -96,6 +100,12 @@ namespace EType.FileMgr
                     break;
                 case "rtf":
                     mime = MimeRtf;
+                    break;
+                case "epub":
+                    mime = MimeEpub;
+                    break;
+                case "chm":
+                    mime = MimeChm;
                     break;
                 // Empty or unknown extensions become octet-stream. They count as supported only if
                 // a converter is registered under MimeOther.

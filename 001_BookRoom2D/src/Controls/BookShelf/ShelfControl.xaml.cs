@@ -94,9 +94,15 @@ ShelfDataProperty =
 
         }
 
+        private DragHelper _dragHelper;
+
+        /// <summary>
+        /// Books are dragged from the list to another shelf through a BookDragDataProvider.
+        /// </summary>
         public ShelfControl()
         {
             InitializeComponent();
+            _dragHelper = new DragHelper(BookList, new BookDragDataProvider(BookList));
         }
 
         private void BookItemMouseDoubleClick(object sender, MouseButtonEventArgs e)

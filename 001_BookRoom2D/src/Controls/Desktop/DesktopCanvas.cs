@@ -25,6 +25,8 @@ namespace BookRoom2D.Controls.Desktop
         #region Constructors...
         public DesktopCanvas()
         {
+            // A transparent background makes the whole desk a drop target, not only its items.
+            Background = Brushes.Transparent;
             _dropHelper = new DropHelper(this);
             _dropHelper.DropCallback += DropCallback;
             CreateCommandBindings();
