@@ -1150,6 +1150,28 @@ namespace BookRoom2D.Controls.BookViewer
         {
         }
 
+        /// <summary>
+        /// Hooks the sheets and the bookmarks of the template. The markup compiler cannot connect
+        /// events on this assembly's own controls inside a template.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            BookPage sheet0 = GetTemplateChild("sheet0") as BookPage;
+            BookPage sheet1 = GetTemplateChild("sheet1") as BookPage;
+            BookMark bookMarksControl = GetTemplateChild("BookMarkControl") as BookMark;
+            if (sheet0 != null && sheet1 != null && bookMarksControl != null)
+            {
+                sheet0.PageTurned += OnLeftPageTurned;
+                sheet0.PageTurnCancel += OnLeftPageTurnCancel;
+                sheet1.PageTurned += OnRightPageTurned;
+                sheet1.PageTurnCancel += OnRightPageTurnCancel;
+                bookMarksControl.SelectionChanged += TabControl_SelectionChanged;
+                bookMarksControl.MouseLeftButtonUp += BookMarkControl_MouseLeftButtonUp;
+            }
+        }
+
         private void OnLeftPageTurned(object sender, RoutedEventArgs args)
         {
             BookPage sheet1 =
@@ -1453,6 +1475,11 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void OnLeftPageMouseEnter(object sender, MouseEventArgs e)
         {
+            // Without the page animation the sheets stay empty, so the right page is not hidden
+            // behind them.
+            if (Properties.Settings.Default.EnablePageAnimation == false)
+                return;
+
             RefreshSheetsContent();
 
             var sheet1 =
