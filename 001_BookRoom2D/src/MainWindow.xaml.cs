@@ -638,15 +638,24 @@ namespace BookRoom2D
         {
             if (!string.IsNullOrEmpty(_myBook.BookViewer.BookSource))
             {
-                Windows.ContentsWindow contentsWindow = new Windows.ContentsWindow(_myBook.BookViewer.BookSource)
+                try
                 {
-                    Owner = this
-                };
-                // The viewer navigates only when the dialog is accepted.
-                if (contentsWindow.ShowDialog().Value)
-                {
+                    Windows.ContentsWindow contentsWindow = new Windows.ContentsWindow(_myBook.BookViewer.BookSource)
+                    {
+                        Owner = this
+                    };
+                    // The viewer navigates only when the dialog is accepted.
+                    if (contentsWindow.ShowDialog().Value)
+                    {
 
-                    _myBook.BookViewer.GotoChapter(contentsWindow.ChapterPath);
+                        _myBook.BookViewer.GotoChapter(contentsWindow.ChapterPath);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A book that failed to open keeps its path in the viewer, and its contents
+                    // can't be read either.
+                    BookRoom.Windows.ExceptionDialog.Show(ex);
                 }
             }
         }

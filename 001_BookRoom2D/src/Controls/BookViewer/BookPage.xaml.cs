@@ -69,6 +69,12 @@ namespace BookRoom2D.Controls.BookViewer
         public static readonly DependencyProperty IsBottomRightCornerEnabledProperty =
             DependencyProperty.Register("IsBottomRightCornerEnabled", typeof(bool), typeof(BookPage), new PropertyMetadata(false));
 
+        public static readonly DependencyProperty IsTopLeftCornerEnabledProperty =
+            DependencyProperty.Register("IsTopLeftCornerEnabled", typeof(bool), typeof(BookPage), new PropertyMetadata(false));
+
+        public static readonly DependencyProperty IsBottomLeftCornerEnabledProperty =
+            DependencyProperty.Register("IsBottomLeftCornerEnabled", typeof(bool), typeof(BookPage), new PropertyMetadata(false));
+
         /// <summary>
         /// 0 while the leaf lies flat, 1 once it lies over on the other side.
         /// </summary>
@@ -91,6 +97,24 @@ namespace BookRoom2D.Controls.BookViewer
         {
             get { return (bool)GetValue(IsBottomRightCornerEnabledProperty); }
             set { SetValue(IsBottomRightCornerEnabledProperty, value); }
+        }
+
+        /// <summary>
+        /// The leaf can be dragged back over to the right by its top left corner.
+        /// </summary>
+        public bool IsTopLeftCornerEnabled
+        {
+            get { return (bool)GetValue(IsTopLeftCornerEnabledProperty); }
+            set { SetValue(IsTopLeftCornerEnabledProperty, value); }
+        }
+
+        /// <summary>
+        /// The leaf can be dragged back over to the right by its bottom left corner.
+        /// </summary>
+        public bool IsBottomLeftCornerEnabled
+        {
+            get { return (bool)GetValue(IsBottomLeftCornerEnabledProperty); }
+            set { SetValue(IsBottomLeftCornerEnabledProperty, value); }
         }
 
         private double TurnProgress
@@ -219,12 +243,15 @@ namespace BookRoom2D.Controls.BookViewer
 
             Point point = e.GetPosition(this);
             bool right = point.X >= ActualWidth - CornerSize && point.X <= ActualWidth;
-            bool top = IsTopRightCornerEnabled && right && point.Y >= 0 && point.Y <= CornerSize;
-            bool bottom = IsBottomRightCornerEnabled && right && point.Y >= ActualHeight - CornerSize && point.Y <= ActualHeight;
+            bool left = point.X >= 0 && point.X <= CornerSize;
+            bool top = (IsTopRightCornerEnabled && right || IsTopLeftCornerEnabled && left) && point.Y >= 0 && point.Y <= CornerSize;
+            bool bottom = (IsBottomRightCornerEnabled && right || IsBottomLeftCornerEnabled && left) && point.Y >= ActualHeight - CornerSize && point.Y <= ActualHeight;
             if (top || bottom)
             {
                 _dragging = true;
-                _boundLeft = true;
+                // A right corner turns the leaf over to the left (forward), a left one over to the
+                // right (back).
+                _boundLeft = right;
                 _fromTop = top;
                 Raise(true);
                 CaptureMouse();
@@ -237,10 +264,10 @@ namespace BookRoom2D.Controls.BookViewer
             base.OnMouseMove(e);
             if (_dragging && ActualWidth > 0)
             {
-                // The free edge follows the mouse: at the right edge nothing is turned, at the
-                // left edge of the facing page the leaf is all the way over.
+                // The free edge follows the mouse: at the free edge nothing is turned, at the far
+                // edge of the facing page the leaf is all the way over.
                 double x = e.GetPosition(this).X;
-                TurnProgress = Math.Max(0, Math.Min(1, (ActualWidth - x) / (2 * ActualWidth)));
+                TurnProgress = Math.Max(0, Math.Min(1, (_boundLeft ? ActualWidth - x : x) / (2 * ActualWidth)));
             }
         }
 
@@ -264,8 +291,8 @@ namespace BookRoom2D.Controls.BookViewer
         }
 
         /// <summary>
-        /// Past the middle the leaf goes over and the viewer moves to the next pages; before it
-        /// the leaf falls back.
+        /// Past the middle the leaf goes over and the viewer moves to the next pages (the previous
+        /// ones for a leaf bound at its right edge); before it the leaf falls back.
         /// </summary>
         private void LetGo()
         {
@@ -275,7 +302,7 @@ namespace BookRoom2D.Controls.BookViewer
                 // The viewer normally carries the turn on through AutoTurnPage; without its page
                 // animation it only moves, and the leaf finishes here.
                 _autoTurned = false;
-                NavigationCommands.NextPage.Execute(null, this);
+                (_boundLeft ? NavigationCommands.NextPage : NavigationCommands.PreviousPage).Execute(null, this);
                 if (!_autoTurned)
                 {
                     TurnTo(1, DropDuration * (1 - TurnProgress));

@@ -527,6 +527,9 @@ namespace BookRoom2D.Controls.BookViewer
 
                         Document = frontCover;
 
+                        // As GotoChapter does: the page views may still hold the last spread's numbers.
+                        FirstPage();
+
                         PreloadPreviousChapter();
                     }
                 }
@@ -1554,8 +1557,13 @@ namespace BookRoom2D.Controls.BookViewer
                         TextPointer pos = document.ContentStart.GetPositionAtOffset(item.CharOffset);
                         if (pos != null)
                         {
-                            // GetPageFromPos returns 0 when the paginator is not dynamic.
-                            TurnToPage(GetPageFromPos(pos));
+                            // GetPageFromPos returns 0 when the paginator is not dynamic. It counts
+                            // from 0, GoToPage from 1. A chapter already paginated raises no
+                            // PaginationCompleted again, so it turns at once.
+                            if (PaginationCompleted)
+                                GoToPage(GetPageFromPos(pos) + 1);
+                            else
+                                TurnToPage(GetPageFromPos(pos) + 1);
                         }
                     }
                 }
@@ -1659,6 +1667,7 @@ namespace BookRoom2D.Controls.BookViewer
                     if (document != null)
                     {
                         Document = document;
+                        FirstPage();
                     }
                     else { MessageWindow.Show("Invalid Hyperlink!"); }
                 }

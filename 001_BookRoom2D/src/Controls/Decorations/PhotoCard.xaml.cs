@@ -82,6 +82,15 @@ namespace BookRoom2D.Controls.Decorations
             e.CanExecute = true;
         }
 
+        /// <summary>
+        /// XamlWriter (the copy dropped on the desk, the saved desk) leaves out the template the
+        /// XAML sets, so a copy keeps its own template and the "..." button its command.
+        /// </summary>
+        protected override bool ShouldSerializeProperty(DependencyProperty dp)
+        {
+            return dp != TemplateProperty && base.ShouldSerializeProperty(dp);
+        }
+
         private static void OnPhotoSourceChanged(DependencyObject source,
             DependencyPropertyChangedEventArgs args)
         {
