@@ -653,8 +653,7 @@ namespace BookRoom2D
                 }
                 catch (Exception ex)
                 {
-                    // A book that failed to open keeps its path in the viewer, and its contents
-                    // can't be read either.
+                    // A book that can't be read has no contents to show: its error is shown instead.
                     BookRoom.Windows.ExceptionDialog.Show(ex);
                 }
             }

@@ -11,15 +11,10 @@ namespace Transitionals
     /// </summary>
     public abstract class Transition : DependencyObject
     {
-        public static readonly DependencyProperty DurationProperty =
-            DependencyProperty.Register("Duration", typeof(Duration), typeof(Transition),
-                new PropertyMetadata(new Duration(TimeSpan.FromMilliseconds(500))));
-
-        public Duration Duration
-        {
-            get { return (Duration)GetValue(DurationProperty); }
-            set { SetValue(DurationProperty, value); }
-        }
+        /// <summary>
+        /// How long a transition takes
+        /// </summary>
+        protected static readonly Duration Duration = new Duration(TimeSpan.FromMilliseconds(500));
 
         /// <summary>
         /// Animate oldContent out and newContent in, both children of the element's host; call done when finished

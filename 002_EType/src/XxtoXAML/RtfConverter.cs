@@ -11,15 +11,10 @@ namespace EType.XxtoXAML
     /// </summary>
     public class RtfConverter : Converter
     {
-        public override string ConvertToXaml(string path, string rootPath)
-        {
-            return RtfToXaml(path);
-        }
-
         /// <summary>
-        /// The WPF step: RTF loaded into a FlowDocument, written out as XAML
+        /// RTF loaded into a FlowDocument, written out as XAML
         /// </summary>
-        private static string RtfToXaml(string path)
+        public override string ConvertToXaml(string path, string rootPath)
         {
             FlowDocument document = new FlowDocument();
             using (FileStream stream = File.OpenRead(path))

@@ -13,24 +13,9 @@ namespace Transitionals.Transitions
     /// </summary>
     public class TranslateTransition : Transition
     {
-        public static readonly DependencyProperty StartPointProperty =
-            DependencyProperty.Register("StartPoint", typeof(Point), typeof(TranslateTransition),
-                new PropertyMetadata(new Point(-1, 0)));
+        public Point StartPoint { get; set; } = new Point(-1, 0);
 
-        public static readonly DependencyProperty SlideModeProperty =
-            DependencyProperty.Register("SlideMode", typeof(bool), typeof(TranslateTransition));
-
-        public Point StartPoint
-        {
-            get { return (Point)GetValue(StartPointProperty); }
-            set { SetValue(StartPointProperty, value); }
-        }
-
-        public bool SlideMode
-        {
-            get { return (bool)GetValue(SlideModeProperty); }
-            set { SetValue(SlideModeProperty, value); }
-        }
+        public bool SlideMode { get; set; }
 
         protected internal override void BeginTransition(Size size, ContentPresenter oldContent, ContentPresenter newContent, Action done)
         {

@@ -11,9 +11,7 @@ namespace BookRoom2D.Common.DragDrop
         None = 0,
         Data = 1,
         Visual = 2,
-        GiveFeedback = 4,
-        ContinueDrag = 8,
-        MultiFormatData = 16,
-        Unparent = 32
+        MultiFormatData = 4,
+        Unparent = 8
     }
 }

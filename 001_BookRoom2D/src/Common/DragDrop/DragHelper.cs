@@ -28,7 +28,6 @@ namespace BookRoom2D.Common.DragDrop
             _dragSource.PreviewMouseLeftButtonUp += (s, e) => _isMouseDown = false;
             _dragSource.PreviewMouseMove += OnPreviewMouseMove;
             _dragSource.GiveFeedback += OnGiveFeedback;
-            _dragSource.QueryContinueDrag += OnQueryContinueDrag;
         }
 
         private bool Supports(DragDropProviderActions action)
@@ -78,13 +77,9 @@ namespace BookRoom2D.Common.DragDrop
                 }
             }
 
-            DragDropEffects allowed = wrapper.AllowChildrenRemove
-                                          ? DragDropEffects.Copy | DragDropEffects.Move
-                                          : DragDropEffects.Copy;
-            DragDropEffects result;
             try
             {
-                result = System.Windows.DragDrop.DoDragDrop(_dragSource, dataObject, allowed);
+                System.Windows.DragDrop.DoDragDrop(_dragSource, dataObject, DragDropEffects.Copy);
             }
             finally
             {
@@ -94,11 +89,6 @@ namespace BookRoom2D.Common.DragDrop
                     _adorner = null;
                 }
             }
-
-            if (result == DragDropEffects.Move && wrapper.AllowChildrenRemove)
-            {
-                _provider.UnParent();
-            }
         }
 
         private void OnGiveFeedback(object sender, GiveFeedbackEventArgs e)
@@ -106,18 +96,6 @@ namespace BookRoom2D.Common.DragDrop
             if (_adorner != null)
             {
                 _adorner.UpdatePosition();
-            }
-            if (Supports(DragDropProviderActions.GiveFeedback))
-            {
-                _provider.GiveFeedback(e);
-            }
-        }
-
-        private void OnQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
-        {
-            if (Supports(DragDropProviderActions.ContinueDrag))
-            {
-                _provider.ContinueDrag(e);
             }
         }
 

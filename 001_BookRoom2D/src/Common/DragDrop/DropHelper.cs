@@ -30,8 +30,7 @@ namespace BookRoom2D.Common.DragDrop
         }
 
         /// <summary>
-        /// The drop reports a copy; a callback that takes the element itself sets
-        /// OrigineArgs.Effects to Move, so the drag source unparents it.
+        /// The drop reports a copy: the drag source keeps what was dragged.
         /// </summary>
         private void OnDrop(object sender, DragEventArgs e)
         {
