@@ -852,6 +852,7 @@ namespace BookRoom2D
             if (BookRoom2D.Properties.Settings.Default.TralTime.Year < 2010)
             {
                 BookRoom2D.Properties.Settings.Default.TralTime = DateTime.Today;
+                BookRoom2D.Properties.Settings.Default.Save();
             }
             else
             {

@@ -116,6 +116,7 @@ namespace BookRoom2D.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Translate")]
         public string ShelfTransition {
             get {
                 return ((string)(this["ShelfTransition"]));
@@ -210,6 +211,7 @@ namespace BookRoom2D.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("White Paper")]
         public string PageTexture {
             get {
                 return ((string)(this["PageTexture"]));
