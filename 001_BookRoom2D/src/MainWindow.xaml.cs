@@ -676,6 +676,11 @@ namespace BookRoom2D
             SwapDesktopAndShelfView();
         }
 
+        private void btnNewShelf_Click(object sender, RoutedEventArgs e)
+        {
+            BookShelfView.NewShelf();
+        }
+
         private void btnFullScreen_Click(object sender, RoutedEventArgs e)
         {
             if (WindowStyle != WindowStyle.None || WindowState != System.Windows.WindowState.Maximized)

@@ -14,6 +14,8 @@ namespace BookRoom2D.Controls.BookShelf
     /// </summary>
     public partial class ShelfView : UserControl
     {
+        private ShelfListViewModel _shelves;
+
         public ShelfView()
         {
             InitializeComponent();
@@ -38,7 +40,7 @@ namespace BookRoom2D.Controls.BookShelf
 
             ShelfSelector.Shelves.ItemsSource = new CompositeCollection
             {
-                new CollectionContainer { Collection = new ShelfListViewModel(books) },
+                new CollectionContainer { Collection = _shelves = new ShelfListViewModel(books) },
                 new CollectionContainer { Collection = new SpecialShelfListViewModel() }
             };
             ShelfSelector.Shelves.SelectedIndex = 0;
@@ -51,6 +53,23 @@ namespace BookRoom2D.Controls.BookShelf
         private void OnShelfSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Shelf.BookList.ItemsSource = ShelfSelector.Shelves.SelectedItem as IEnumerable;
+        }
+
+        /// <summary>
+        /// Makes a folder for a new shelf under Books ("New Shelf", numbered when the name is
+        /// taken) and selects the shelf in rename mode, so its name can be typed at once.
+        /// </summary>
+        public void NewShelf()
+        {
+            string name = "New Shelf";
+            for (int i = 2; Directory.Exists(Path.Combine(_shelves.Path, name)); i++)
+            {
+                name = "New Shelf " + i;
+            }
+
+            var shelf = new ShelfViewModel(Directory.CreateDirectory(Path.Combine(_shelves.Path, name)).FullName, name, true);
+            _shelves.Add(shelf);
+            ShelfSelector.Shelves.SelectedItem = shelf;
         }
 
         /// <summary>
