@@ -550,12 +550,51 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void PreloadNextChapter()
         {
-
+            PreloadChapter(_pageLoader.GetNextChapter(), false);
         }
 
         private void PreloadPreviousChapter()
         {
+            PreloadChapter(_pageLoader.GetPreviousChapter(), true);
+        }
 
+        /// <summary>
+        /// Puts a neighbouring chapter (null for none) in the preloader at its first spread, or at
+        /// its last once it has paginated: the left page is then the odd page of the spread that
+        /// holds the last page, as OnGoToPageCommand pairs pages.
+        /// </summary>
+        private void PreloadChapter(FlowDocument document, bool atLastSpread)
+        {
+            DocumentViewerBase preLoader =
+                        GetTemplateChild("PagePreLoader") as DocumentViewerBase;
+            if (preLoader == null)
+                return;
+
+            preLoader.Document = document;
+            ShowSpread(preLoader, 0);
+            if (document != null && atLastSpread)
+            {
+                DynamicDocumentPaginator paginator = (DynamicDocumentPaginator)preLoader.Document.DocumentPaginator;
+                EventHandler toLastSpread = null;
+                toLastSpread = delegate
+                {
+                    paginator.PaginationCompleted -= toLastSpread;
+                    if (preLoader.Document == document)
+                        ShowSpread(preLoader, (paginator.PageCount - 1) / 2 * 2);
+                };
+                paginator.PaginationCompleted += toLastSpread;
+                if (paginator.IsPageCountValid)
+                    toLastSpread(paginator, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Numbers the viewer's page views from firstPage (0-based), left to right.
+        /// </summary>
+        private static void ShowSpread(DocumentViewerBase viewer, int firstPage)
+        {
+            foreach (DocumentPageView view in viewer.PageViews)
+                view.PageNumber = firstPage++;
         }
 
         private void UnloadPreChapter()
