@@ -722,7 +722,9 @@ namespace BookRoom2D
             // Steps run in order: book, desk layout, then desk items. DoEvents after each step
             // lets the splash repaint its message and progress (20, 70, 90) between the blocking
             // saves.
-            _myBook.BookViewer.SaveAll();
+            // A desk may hold no book.
+            if (_myBook != null && _myBook.BookViewer != null)
+                _myBook.BookViewer.SaveAll();
             ((Windows.LoadingWindow)splash).SetProgress(20);
             DispatcherHelper.DoEvents();
             Splasher.Message = "Saving desktop status...";

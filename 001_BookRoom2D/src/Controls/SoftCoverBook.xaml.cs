@@ -35,9 +35,9 @@ namespace BookRoom2D.Controls
 		    }
 		    catch (Exception ex)
 		    {
-		        // A failure to load the XAML is reported and swallowed, so construction still
-		        // completes.
+		        // A failure to load the XAML is reported, and the control is not built.
 		        MessageWindow.Show(ex.Message);
+		        throw;
 		    }
 		}
 
@@ -61,12 +61,14 @@ namespace BookRoom2D.Controls
 		public string BookSource
 		{
 			get { return (string) GetValue(BookSourceProperty); }
-			// XAML and bindings set BookSourceProperty directly without passing through this
-			// setter, so they open no book here. OnLoad opens the initial value.
+			// This setter, XAML and bindings all open a new value through OnBookSourceChanged
+			// once the control has loaded. OnLoad opens the initial value. The same value raises
+			// no change, so this setter opens it again itself.
 			set
 			{
+				if (value == BookSource)
+					OpenBook(value);
 				SetValue(BookSourceProperty, value);
-				OpenBook(value);
 			}
 		}
 
@@ -85,23 +87,30 @@ namespace BookRoom2D.Controls
 			var splash = new LoadingWindow{Owner = System.Windows.Application.Current.MainWindow};
 			Splasher.Splash = splash;
 			Splasher.ShowSplash();
-			// Set the new book source
-			Splasher.Message = "Closing book contents...";
-			_bookViewer.CloseBook();
-			splash.SetProgress(50);
-			// Pumping the dispatcher lets the splash repaint between the blocking close and load
-			// calls.
-			DispatcherHelper.DoEvents();
+			try
+			{
+				// Set the new book source
+				Splasher.Message = "Closing book contents...";
+				_bookViewer.CloseBook();
+				splash.SetProgress(50);
+				// Pumping the dispatcher lets the splash repaint between the blocking close and load
+				// calls.
+				DispatcherHelper.DoEvents();
 
-			Splasher.Message = "Loading book contents...";
-			// The old book is closed before the new source is assigned.
-			_bookViewer.BookSource = bookpath;
-			splash.SetProgress(90);
-			DispatcherHelper.DoEvents();
+				Splasher.Message = "Loading book contents...";
+				// The old book is closed before the new source is assigned.
+				_bookViewer.BookSource = bookpath;
+				splash.SetProgress(90);
+				DispatcherHelper.DoEvents();
 
-			Splasher.Message = "Loading book Complete";
-			splash.SetProgress(90);
-			Splasher.CloseSplash();
+				Splasher.Message = "Loading book Complete";
+				splash.SetProgress(100);
+			}
+			finally
+			{
+				// A close or load that throws still closes the loading window.
+				Splasher.CloseSplash();
+			}
 		}
 
 		#endregion // Public Methods
@@ -149,7 +158,17 @@ namespace BookRoom2D.Controls
 			 "BookSource",
 			 typeof(string),
 			 typeof(SoftCoverBook),
-			 new PropertyMetadata(""));
+			 new PropertyMetadata("", OnBookSourceChanged));
+
+		/// <summary>
+		/// Before the first load the template may not be applied yet: OnLoad opens that value.
+		/// </summary>
+		private static void OnBookSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var book = (SoftCoverBook) d;
+			if (!book._isFirstLoad)
+				book.OpenBook((string) e.NewValue);
+		}
 
 		#endregion // Dependency Properties
 	}

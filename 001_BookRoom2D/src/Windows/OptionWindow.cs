@@ -157,6 +157,9 @@ namespace BookRoom2D.Windows
             try
             {
                 double val = Double.Parse(combo.Text);
+                // "NaN" (an automatic line height) passes no clamp: the previous value stays.
+                if (Double.IsNaN(val))
+                    return (int) value;
                 if (val > combo.MaxSize && val >= combo.MinSize)
                     val = combo.MaxSize;
                 else if (val < combo.MinSize)

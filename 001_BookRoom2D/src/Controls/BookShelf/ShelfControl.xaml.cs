@@ -29,7 +29,7 @@ namespace BookRoom2D.Controls.BookShelf
         /// <summary>
         /// The CLR wrapper is named ShelfViewModel, but the property is registered as ShelfData.
         /// Setting it only copies its ShelfPath into BookSource, so the list shows a new
-        /// ShelfViewModel, not this instance. Null is not handled.
+        /// ShelfViewModel, not this instance. Null leaves BookSource as it was.
         /// </summary>
         public static readonly DependencyProperty
 ShelfDataProperty =
@@ -89,7 +89,7 @@ ShelfDataProperty =
                                                DependencyPropertyChangedEventArgs e)
         {
             var sc = d as ShelfControl;
-            if (sc != null)
+            if (sc != null && sc.ShelfViewModel != null)
                 sc.BookSource = sc.ShelfViewModel.ShelfPath;
 
         }

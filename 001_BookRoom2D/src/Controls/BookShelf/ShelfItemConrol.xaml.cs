@@ -142,7 +142,7 @@ namespace BookRoom2D.Controls.BookShelf
                     }
                 }
             }
-            base.OnMouseLeftButtonDown(e);
+            base.OnPreviewMouseLeftButtonDown(e);
         }
 
 
@@ -170,12 +170,10 @@ namespace BookRoom2D.Controls.BookShelf
                         return;
 
                     // File.Move throws when the destination exists, so a same-named file in the
-                    // target shelf is deleted first. If Move then fails, that file is already
-                    // gone.
+                    // target shelf is replaced instead. If that fails, both files stay.
                     if (System.IO.File.Exists(dstName))
                     {
-                        System.IO.File.Delete(dstName);
-                        System.IO.File.Move(sourceName, dstName);
+                        System.IO.File.Replace(sourceName, dstName, null);
                         // The dragged book is taken to be the source ListBox's SelectedItem, and
                         // it is removed from that shelf's list.
                         var listBox = e.Source as ListBox;

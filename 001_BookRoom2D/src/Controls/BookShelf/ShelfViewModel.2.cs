@@ -61,26 +61,31 @@ namespace BookRoom2D.Controls.BookShelf
             Mouse.OverrideCursor = Cursors.Wait; //show the wait status.
             DispatcherHelper.DoEvents();
 
-            // Patterns are matched one by one, so a file that fits several patterns is loaded once
-            // per match.
-            foreach (FileInfo file in GetFilesWithMultipleFilter(_directory, "*.epub,*.txt,*.chm,*.htm,*.rtf"))
+            try
             {
-                BookViewModel bookData;
-                try
+                // Patterns are matched one by one, so a file that fits several patterns is loaded
+                // once per match.
+                foreach (FileInfo file in GetFilesWithMultipleFilter(_directory, "*.epub,*.txt,*.chm,*.htm,*.rtf"))
                 {
-                    bookData = new BookViewModel(file.FullName, file.Name);
-                }
-                catch (Exception)
-                {
-                    // A book that fails to load is skipped so one bad file does not abort the
-                    // shelf.
-                    continue;
-                }
+                    BookViewModel bookData;
+                    try
+                    {
+                        bookData = new BookViewModel(file.FullName, file.Name);
+                    }
+                    catch (Exception)
+                    {
+                        // A book that fails to load is skipped so one bad file does not abort the
+                        // shelf.
+                        continue;
+                    }
 
-                Add(bookData);
+                    Add(bookData);
+                }
             }
-
-            Mouse.OverrideCursor = null; //cancel the wait status.
+            finally
+            {
+                Mouse.OverrideCursor = null; //cancel the wait status, also when the folder can't be read.
+            }
         }
 
         public DirectoryInfo ShelfDirectory
@@ -207,10 +212,11 @@ namespace BookRoom2D.Controls.BookShelf
             set
             {
                 // The first assignment only records the name. Later changes to a different name
-                // rename the folder.
+                // rename the folder, and keep the old name when that fails.
                 if (null != _shelfName && value != _shelfName)
                 {
-                    Rename(value);
+                    if (!Rename(value))
+                        return;
                 }
                 _shelfName = value;
             }
@@ -247,9 +253,9 @@ namespace BookRoom2D.Controls.BookShelf
 
         /// <summary>
         /// Moves the shelf folder to a sibling with the new name. A folder with no parent is left
-        /// as is.
+        /// as is. True when the shelf now has the new name.
         /// </summary>
-        void Rename(string newName)
+        bool Rename(string newName)
         {
             DirectoryInfo di = new DirectoryInfo(this.ShelfPath);
             DirectoryInfo parent = di.Parent;
@@ -266,7 +272,7 @@ namespace BookRoom2D.Controls.BookShelf
                 catch (Exception)
                 {
                     MessageWindow.Show("Failed to rename shelf!");
-                    return;
+                    return false;
                 }
 
                 // The new path is adopted only if it exists after the move. Adopting it reloads
@@ -274,12 +280,14 @@ namespace BookRoom2D.Controls.BookShelf
                 if (Directory.Exists(newPath))
                 {
                     this.ShelfPath = newPath;
+                    return true;
                 }
                 else
                 {
                     MessageWindow.Show("Failed to rename shelf!");
                 }
             }
+            return false;
         }
 
         public override string ToString()

@@ -36,11 +36,11 @@ namespace BookRoom2D.Controls.BookShelf
         }
 
         /// <summary>
-        /// Update only appends and never clears, so setting Path or Directory again adds shelves to
-        /// the existing ones.
+        /// Setting Path or Directory again replaces the shelves with those of the new folder.
         /// </summary>
         private void Update()
         {
+            Clear();
             foreach (var directoryInfo in _directory.GetDirectories())
             {
                 Add(new ShelfViewModel(directoryInfo.FullName, directoryInfo.Name));

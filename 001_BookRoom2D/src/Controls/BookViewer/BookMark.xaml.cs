@@ -34,8 +34,9 @@ namespace BookRoom2D.Controls.BookViewer
             Items.Add(newItem);
             SelectedItem = newItem;
             Focus();
-            // If the new tab's template is not applied yet, EnterEditMode finds no EditSite and
-            // does nothing.
+            // The layout pass puts the new tab in the panel and applies its template, so
+            // EnterEditMode finds its EditSite.
+            UpdateLayout();
             newItem.EnterEditMode();
 
             //update the sizes of bookmark items

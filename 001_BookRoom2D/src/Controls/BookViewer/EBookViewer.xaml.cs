@@ -44,9 +44,9 @@ namespace BookRoom2D.Controls.BookViewer
         {
             InitializeComponent();
             CreateCommandBindings();
-            // A relative path resolves against the process working directory. The first chapter is
-            // loaded as soon as the control is built.
-            pageLoader = new PageLoader(@"..\..\..\..\EType\Resource\packfile\sh.epub");
+            // The sample's relative path is taken from the application folder, whatever the working
+            // directory. The first chapter is loaded as soon as the control is built.
+            pageLoader = new PageLoader(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"..\..\..\..\EType\Resource\packfile\sh.epub"));
             Document = pageLoader.GetCurrentChapter();
         }
 

@@ -264,7 +264,7 @@ namespace BookRoom2D.Controls.BookViewer
 
 
             // At construction BookSource still holds its default "", so the loader starts without
-            // a book. OpenBook replaces its contents later.
+            // a book. OpenBook replaces it later.
             if (_pageLoader == null)
             {
                 _pageLoader = new PageLoader(BookSource);
@@ -302,10 +302,13 @@ namespace BookRoom2D.Controls.BookViewer
         public void OpenBook(string bookpath)
         {
             // CloseBook runs only after Load succeeds, so a failed load leaves the current book
-            // and its bookmarks as they were.
-            if (_pageLoader.Load(bookpath))
+            // and its bookmarks as they were. The new book gets its own loader, taken on after
+            // CloseBook has saved the old book's bookmarks through the old one.
+            PageLoader loader = new PageLoader();
+            if (loader.Load(bookpath))
             {
                 CloseBook();
+                _pageLoader = loader;
 
                 FlowDocument frontCover = _pageLoader.GoFirstChapter();
                 Document = frontCover;
@@ -668,8 +671,12 @@ namespace BookRoom2D.Controls.BookViewer
 
                 AnimateToPreviousPage(false, AnimationDuration);
 
-                grid_second.Visibility = Visibility.Hidden;
-                grid_first.Visibility = Visibility.Hidden;
+                // Only a turn that started brings them back, in OnLeftPageTurned.
+                if (IsAnnimating)
+                {
+                    grid_second.Visibility = Visibility.Hidden;
+                    grid_first.Visibility = Visibility.Hidden;
+                }
                 BookStatus = BookStatus.Reading;
             }
             else if (CanGoToPreviousPage)
@@ -725,6 +732,7 @@ namespace BookRoom2D.Controls.BookViewer
                         {
                             // Each new paginator gets its own handler, so a pending TurnToPage
                             // target is applied once that chapter finishes paginating.
+                            dp.PaginationCompleted -= MultiPageViewer_PaginationCompleted;
                             dp.PaginationCompleted += MultiPageViewer_PaginationCompleted;
                         }
                         // Reset so that OnLastPageCommand does not use PageCount until the new
@@ -1587,6 +1595,7 @@ namespace BookRoom2D.Controls.BookViewer
                         else
                         {
                             MessageWindow.Show("Invalid bookmark!");
+                            return;
                         }
                     }
 
@@ -1637,7 +1646,7 @@ namespace BookRoom2D.Controls.BookViewer
                     {
                         navigator = navigator.GetNextInsertionPosition(LogicalDirection.Forward);
                         count++;
-                        if (count > charOffset)
+                        if (count >= charOffset)
                         {
                             return navigator; // Return the current "real character" position.
                         }
@@ -1656,10 +1665,15 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void FlowDocumentPageViewer_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The static event would keep this viewer alive, and reacting to every link click.
+            XamlEventHandle.HyperlinkHandler -= LinkClick;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Once again after an Unloaded; the constructor's subscription is not doubled.
+            XamlEventHandle.HyperlinkHandler -= LinkClick;
+            XamlEventHandle.HyperlinkHandler += LinkClick;
         }
 
         private void pagecontainer1_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -1762,6 +1776,7 @@ namespace BookRoom2D.Controls.BookViewer
                         else
                         {
                             MessageWindow.Show("Invalid bookmark!");
+                            return;
                         }
                     }
 
@@ -1780,7 +1795,8 @@ namespace BookRoom2D.Controls.BookViewer
                         TextPointer start = document.ContentStart.GetPositionAtOffset(item.CharOffset);
                         if (start != null)
                         {
-                            TextPointer end = start.GetPositionAtOffset(item.Length);
+                            // Length counts characters, not symbols: element edges are stepped over.
+                            TextPointer end = GetPointerFromCharOffset(item.Length, start, document);
                             FrameworkContentElement temp =
                                 start.Parent as FrameworkContentElement;
                             if (temp != null)

@@ -132,9 +132,12 @@ namespace BookRoom2D.Controls.BookViewer
                 MessageWindow.Show("File not found or the format is corrupt.");
                 return false;
             }
-            // The chapter list is rebuilt from scratch for the new book.
+            // The chapter list, the current chapter and the cached documents start anew for the
+            // new book.
             _chapterlist = new List<EBookNavElement>();
             _pagecountlist = new List<int>();
+            _currentChapterIndex = 0;
+            _docCache.Clear();
             var root = _book.ChapterTree;
 
             EBookNavElement root2 = _book.ChapterTree;
@@ -169,11 +172,11 @@ namespace BookRoom2D.Controls.BookViewer
             foreach (EBookNavElement element in _chapterlist)
             {
                 _viewer.Document = _book.GetDocument(element.Source);
-                _viewer.Document.DocumentPaginator.PageSize = _pageSize;
 
 
                 if (_viewer.Document != null && _viewer.Document.DocumentPaginator != null)
                 {
+                    _viewer.Document.DocumentPaginator.PageSize = _pageSize;
                     DynamicDocumentPaginator paginator = _viewer.Document.DocumentPaginator as DynamicDocumentPaginator;
                     if (paginator != null)
                     {
@@ -411,6 +414,9 @@ namespace BookRoom2D.Controls.BookViewer
                     _docCache.Add(_chapterlist[multiViewer.ChapterIndex].Source, flowdoc);
                 }
                 multiViewer.Document = flowdoc;
+                // A cached document still holds the handlers from its last visit.
+                multiViewer.Document.DocumentPaginator.ComputePageCountCompleted -= multiViewer.CountCompleteHandler;
+                ((DynamicDocumentPaginator)multiViewer.Document.DocumentPaginator).PaginationCompleted -= multiViewer.GetPageNumberCompletedHandler;
                 multiViewer.Document.DocumentPaginator.ComputePageCountCompleted += new AsyncCompletedEventHandler(multiViewer.CountCompleteHandler);
                 ((DynamicDocumentPaginator)multiViewer.Document.DocumentPaginator).PaginationCompleted += new EventHandler(multiViewer.GetPageNumberCompletedHandler);
                 ((DynamicDocumentPaginator)multiViewer.Document.DocumentPaginator).IsBackgroundPaginationEnabled = true;

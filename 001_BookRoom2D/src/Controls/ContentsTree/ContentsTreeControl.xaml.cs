@@ -36,8 +36,8 @@ namespace BookRoom2D.Controls.ContentsTree
 
         private void searchTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            // Load must have built a tree first, or _contentsTree is still null.
-            if (e.Key == Key.Return)
+            // Nothing is searched until Load has built a tree.
+            if (e.Key == Key.Return && _contentsTree != null)
                 _contentsTree.SearchCommand.Execute(null);
         }
 

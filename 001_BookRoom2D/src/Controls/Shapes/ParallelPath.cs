@@ -212,8 +212,6 @@ namespace BookRoom2D.Controls.Shapes
                     {
                         Point point = GetParallelPoint(points, j, offset, figureSrc.IsClosed);
 
-                        point.X += i;
-
                         if (j == 0)
                         {
                             figure.StartPoint = point;
