@@ -13,14 +13,14 @@ namespace EType
         {
             FileType fileType = FileType.Instance;
             HtmlConverter html = new HtmlConverter();
-            fileType.RegisterMimeConveter(FileType.MimeHtml, html);
+            fileType.RegisterMimeConverter(FileType.MimeHtml, html);
             // EPUB chapters are XHTML, a type that the extension table lacks
-            fileType.RegisterMimeConveter(FileType.MimeXhtml, html);
+            fileType.RegisterMimeConverter(FileType.MimeXhtml, html);
             // EPUB and CHM books are containers of HTML pages, so they are supported through it
-            fileType.RegisterMimeConveter(FileType.MimeEpub, html);
-            fileType.RegisterMimeConveter(FileType.MimeChm, html);
-            fileType.RegisterMimeConveter(FileType.MimePlain, new TextConverter());
-            fileType.RegisterMimeConveter(FileType.MimeRtf, new RtfConverter());
+            fileType.RegisterMimeConverter(FileType.MimeEpub, html);
+            fileType.RegisterMimeConverter(FileType.MimeChm, html);
+            fileType.RegisterMimeConverter(FileType.MimePlain, new TextConverter());
+            fileType.RegisterMimeConverter(FileType.MimeRtf, new RtfConverter());
         }
     }
 }

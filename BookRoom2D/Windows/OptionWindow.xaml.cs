@@ -152,7 +152,7 @@ namespace BookRoom2D.Windows
         /// truncates it. For example, with 8..72, "100" gives 72, "3" gives 8 and "9.7" gives 9.
         /// Any parse failure returns the previous value instead.
         /// </summary>
-        private static int ComboTextToValue(ComboSizePciker combo, double value)
+        private static int ComboTextToValue(ComboSizePicker combo, double value)
         {
             try
             {

@@ -132,20 +132,20 @@ namespace EType.FileMgr
         }
 
         // Key: MIME Type, Value: Converter
-        private readonly Hashtable _conveters = new Hashtable();
+        private readonly Hashtable _converters = new Hashtable();
 
         public Converter GetConverterFromMimeType(string mimeType)
         {
             // Returns null when nothing is registered for the type or the stored value is not a
             // Converter. Keys match exact strings, so "Image/JPEG" misses "image/jpeg".
-            return _conveters[mimeType] as Converter;
+            return _converters[mimeType] as Converter;
         }
 
-        public void RegisterMimeConveter(string mimeType, Converter converter)
+        public void RegisterMimeConverter(string mimeType, Converter converter)
         {
             // A later registration replaces the earlier one for the same type. Passing null makes
             // that type unsupported again.
-            _conveters[mimeType] = converter;
+            _converters[mimeType] = converter;
         }
     }
 }

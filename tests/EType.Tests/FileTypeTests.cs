@@ -33,7 +33,7 @@ namespace EType.Tests
             StubConverter converter = new StubConverter();
             try
             {
-                _fileType.RegisterMimeConveter(FileType.MimeXps, converter);
+                _fileType.RegisterMimeConverter(FileType.MimeXps, converter);
 
                 Assert.Same(converter, _fileType.GetConverterFromExtension(".XPS"));
                 Assert.True(_fileType.IsFileSupport("xps"));
@@ -42,25 +42,25 @@ namespace EType.Tests
             }
             finally
             {
-                _fileType.RegisterMimeConveter(FileType.MimeXps, null);
+                _fileType.RegisterMimeConverter(FileType.MimeXps, null);
             }
             Assert.False(_fileType.IsFileSupport(".xps"));
         }
 
         [Fact]
-        public void RegisterMimeConveter_LaterReplacesEarlier()
+        public void RegisterMimeConverter_LaterReplacesEarlier()
         {
             StubConverter earlier = new StubConverter(), later = new StubConverter();
             try
             {
-                _fileType.RegisterMimeConveter(FileType.MimeXps, earlier);
-                _fileType.RegisterMimeConveter(FileType.MimeXps, later);
+                _fileType.RegisterMimeConverter(FileType.MimeXps, earlier);
+                _fileType.RegisterMimeConverter(FileType.MimeXps, later);
 
                 Assert.Same(later, _fileType.GetConverterFromMimeType(FileType.MimeXps));
             }
             finally
             {
-                _fileType.RegisterMimeConveter(FileType.MimeXps, null);
+                _fileType.RegisterMimeConverter(FileType.MimeXps, null);
             }
         }
     }

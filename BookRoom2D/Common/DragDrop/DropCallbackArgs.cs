@@ -9,13 +9,13 @@ namespace BookRoom2D.Common.DragDrop
     {
         public object Data;
         public object Source;
-        public DragEventArgs OrigineArgs;
+        public DragEventArgs OriginalArgs;
 
         public DropCallbackArgs(object data, object source, DragEventArgs eventArgs)
         {
             Data = data;
             Source = source;
-            OrigineArgs = eventArgs;
+            OriginalArgs = eventArgs;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace BookRoom2D.Controls.BookShelf
         }
 
         /// <summary>
-        /// The selected book when the mouse is on it. ShelfItemConrol's drop removes the list's
+        /// The selected book when the mouse is on it. ShelfItemControl's drop removes the list's
         /// selected item, so only that one is dragged.
         /// </summary>
         public object GetData(MouseEventArgs e)
@@ -35,7 +35,7 @@ namespace BookRoom2D.Controls.BookShelf
             if (hitTestResults == null)
                 return null;
 
-            var listBoxItem = ShelfItemConrol.FindParent<ListBoxItem>(hitTestResults.VisualHit);
+            var listBoxItem = ShelfItemControl.FindParent<ListBoxItem>(hitTestResults.VisualHit);
             if (listBoxItem == null || !listBoxItem.IsSelected)
                 return null;
 

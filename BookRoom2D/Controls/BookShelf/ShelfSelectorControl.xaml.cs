@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace BookRoom2D.Controls.BookShelf
 {
     /// <summary>
-    /// Holds the list of shelves (Shelves), each shown by a ShelfItemConrol.
+    /// Holds the list of shelves (Shelves), each shown by a ShelfItemControl.
     /// </summary>
     public partial class ShelfSelectorControl : UserControl
     {

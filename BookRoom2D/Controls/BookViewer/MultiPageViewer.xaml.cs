@@ -51,7 +51,7 @@ namespace BookRoom2D.Controls.BookViewer
         /// <summary>
         /// we can not operate the pages while the animation is in progress, so this flag is set
         /// </summary>
-        private bool IsAnnimating;
+        private bool _isAnimating;
 
         #endregion
 
@@ -286,7 +286,7 @@ namespace BookRoom2D.Controls.BookViewer
         #region Command
 
         public static RoutedCommand AddBookMark = new RoutedCommand();
-        public static RoutedCommand OvewriteBookMark = new RoutedCommand();
+        public static RoutedCommand OverwriteBookMark = new RoutedCommand();
         public static RoutedCommand GotoFrontCover = new RoutedCommand();
 
         #endregion
@@ -469,7 +469,7 @@ namespace BookRoom2D.Controls.BookViewer
             // Set only when a turn animation actually starts, and cleared in
             // OnLeftPageTurned/OnRightPageTurned. When animation is disabled in settings the flag
             // stays false and never blocks.
-            if (IsAnnimating)
+            if (_isAnimating)
                 return;
 
             var grid_second =
@@ -633,7 +633,7 @@ namespace BookRoom2D.Controls.BookViewer
 
         protected override void OnPreviousPageCommand()
         {
-            if (IsAnnimating)
+            if (_isAnimating)
                 return;
 
             var grid_second =
@@ -672,7 +672,7 @@ namespace BookRoom2D.Controls.BookViewer
                 AnimateToPreviousPage(false, AnimationDuration);
 
                 // Only a turn that started brings them back, in OnLeftPageTurned.
-                if (IsAnnimating)
+                if (_isAnimating)
                 {
                     grid_second.Visibility = Visibility.Hidden;
                     grid_first.Visibility = Visibility.Hidden;
@@ -804,11 +804,11 @@ namespace BookRoom2D.Controls.BookViewer
 
         public void AnimateToNextPage(bool fromTop, int duration)
         {
-            // With animation disabled the turn is skipped and IsAnnimating is never set.
+            // With animation disabled the turn is skipped and _isAnimating is never set.
             if (Properties.Settings.Default.EnablePageAnimation == false)
                 return;
 
-            if (IsAnnimating == false)
+            if (_isAnimating == false)
             {
                 var sheet0 =
                     GetTemplateChild("sheet0") as BookPage;
@@ -837,7 +837,7 @@ namespace BookRoom2D.Controls.BookViewer
 
                 // Set after AutoTurnPage starts. The page-turned handlers clear it when the
                 // animation ends.
-                IsAnnimating = true;
+                _isAnimating = true;
             }
         }
 
@@ -846,7 +846,7 @@ namespace BookRoom2D.Controls.BookViewer
             if (Properties.Settings.Default.EnablePageAnimation == false)
                 return;
 
-            if (IsAnnimating == false)
+            if (_isAnimating == false)
             {
                 var sheet0 =
                     GetTemplateChild("sheet0") as BookPage;
@@ -872,7 +872,7 @@ namespace BookRoom2D.Controls.BookViewer
 
                 sheet0.AutoTurnPage(fromTop ? CornerOrigin.fromRightTop : CornerOrigin.fromRightBottom, duration);
 
-                IsAnnimating = true;
+                _isAnimating = true;
             }
         }
 
@@ -1122,7 +1122,7 @@ namespace BookRoom2D.Controls.BookViewer
         {
             CommandBindings.Add(new CommandBinding(AddBookMark, OnAddBookMarkCommand, AddBookMarkCanExecute));
             CommandBindings.Add(new CommandBinding(GotoFrontCover, OnGotoFrontCoverCommand));
-            CommandBindings.Add(new CommandBinding(OvewriteBookMark, OnOverwriteBookMark, OverwriteBookMarkCanExecute));
+            CommandBindings.Add(new CommandBinding(OverwriteBookMark, OnOverwriteBookMark, OverwriteBookMarkCanExecute));
         }
 
         private void OnAddBookMarkCommand(object sender, ExecutedRoutedEventArgs e)
@@ -1315,7 +1315,7 @@ namespace BookRoom2D.Controls.BookViewer
             page1.Content = null;
             page2.Content = null;
 
-            IsAnnimating = false;
+            _isAnimating = false;
         }
 
         private void OnRightPageTurned(object sender, RoutedEventArgs args)
@@ -1426,7 +1426,7 @@ namespace BookRoom2D.Controls.BookViewer
             pageds2.Content = null;
             pageds3.Content = null;
 
-            IsAnnimating = false;
+            _isAnimating = false;
         }
 
         private void OnRightPageTurnCancel(object sender, RoutedEventArgs args)

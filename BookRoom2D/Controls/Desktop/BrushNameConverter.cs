@@ -52,7 +52,7 @@ namespace BookRoom2D.Controls.Desktop
                     return Application.Current.TryFindResource("PageTexture");
 
                 case "WhiteOrange":
-                    return Application.Current.TryFindResource("PageBackgroudOrange");
+                    return Application.Current.TryFindResource("PageBackgroundOrange");
             }
             // Any unrecognised name yields no brush.
             return null;

@@ -202,7 +202,7 @@ namespace BookRoom2D.Controls.Desktop
                 item.ClearValue(FrameworkElement.HeightProperty);
             }
 
-            Point dropPosition = e.OrigineArgs.GetPosition(this);
+            Point dropPosition = e.OriginalArgs.GetPosition(this);
             // A drop above or left of the canvas origin is clamped to 0.
             SetLeft(item, Math.Max(0, dropPosition.X));
             SetTop(item, Math.Max(0, dropPosition.Y));

@@ -12,9 +12,9 @@ using System.Windows.Media.Animation;
 namespace BookRoom2D.Controls.BookShelf
 {
     /// <summary>
-    /// Interaction logic for ShelfItemConrol.xaml
+    /// Interaction logic for ShelfItemControl.xaml
     /// </summary>
-    public partial class ShelfItemConrol : UserControl
+    public partial class ShelfItemControl : UserControl
     {
         public static readonly DependencyProperty ShelfPathProperty =
   DependencyProperty.Register(
@@ -23,7 +23,7 @@ namespace BookRoom2D.Controls.BookShelf
   //type of the DP
   typeof(string),
   //type of the owner
-  typeof(ShelfItemConrol),
+  typeof(ShelfItemControl),
   //more DP metadata
   new UIPropertyMetadata(
        //no default value
@@ -36,7 +36,7 @@ namespace BookRoom2D.Controls.BookShelf
   //type of the DP
   typeof(bool),
   //type of the owner
-  typeof(ShelfItemConrol),
+  typeof(ShelfItemControl),
   //more DP metadata
   new UIPropertyMetadata(
        //Default value
@@ -49,14 +49,14 @@ namespace BookRoom2D.Controls.BookShelf
  //type of the DP
  typeof(bool),
  //type of the owner
- typeof(ShelfItemConrol),
+ typeof(ShelfItemControl),
  //more DP metadata
  new UIPropertyMetadata(
       //Default value
       false));
 
         private DropHelper _dropHelper;
-        public ShelfItemConrol()
+        public ShelfItemControl()
         {
             // Load errors are shown rather than thrown, so the control is still constructed.
             try

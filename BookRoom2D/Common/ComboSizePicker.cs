@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace BookRoom2D.Common
 {
-    class ComboSizePciker : ComboBox
+    class ComboSizePicker : ComboBox
     {
         public int MinSize { get; set; }
         public int MaxSize { get; set; }
