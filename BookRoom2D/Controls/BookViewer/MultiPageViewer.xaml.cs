@@ -272,8 +272,7 @@ namespace BookRoom2D.Controls.BookViewer
 
             if (_pageLoader != null)
             {
-                FlowDocument frontCover = _pageLoader.GetCurrentChapter();
-                Document = frontCover;
+                Document = _pageLoader.GetCurrentChapter();
             }
 
             XamlEventHandle.HyperlinkHandler += new XamlEventHandle.ParseLinkDelegate(LinkClick);
@@ -310,8 +309,7 @@ namespace BookRoom2D.Controls.BookViewer
                 CloseBook();
                 _pageLoader = loader;
 
-                FlowDocument frontCover = _pageLoader.GoFirstChapter();
-                Document = frontCover;
+                Document = _pageLoader.GoFirstChapter();
 
                 FirstPage();
 
@@ -523,12 +521,12 @@ namespace BookRoom2D.Controls.BookViewer
                 // To next chapter
                 if (_pageLoader.CanGoNextChapter)
                 {
-                    FlowDocument frontCover = _pageLoader.GoNextChapter();
-                    if (frontCover != null)
+                    FlowDocument chapter = _pageLoader.GoNextChapter();
+                    if (chapter != null)
                     {
                         UnloadPreChapter();
 
-                        Document = frontCover;
+                        Document = chapter;
 
                         // As GotoChapter does: the page views may still hold the last spread's numbers.
                         FirstPage();
@@ -693,11 +691,11 @@ namespace BookRoom2D.Controls.BookViewer
             {
                 if (_pageLoader.CanGoPreviousChapter)
                 {
-                    FlowDocument frontCover = _pageLoader.GoPreviousChapter();
-                    if (frontCover != null)
+                    FlowDocument chapter = _pageLoader.GoPreviousChapter();
+                    if (chapter != null)
                     {
                         UnloadPreChapter();
-                        Document = frontCover;
+                        Document = chapter;
 
                         LastPage();
 
@@ -786,9 +784,7 @@ namespace BookRoom2D.Controls.BookViewer
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
-            KeyStates state;
-
-            state = Keyboard.GetKeyStates(Key.LeftCtrl);
+            KeyStates state = Keyboard.GetKeyStates(Key.LeftCtrl);
             // While left Ctrl is down, whether or not it is toggled, the wheel is swallowed so the
             // base viewer does not act on Ctrl+wheel. Any other key state falls through.
             if (state == (KeyStates.Down | KeyStates.Toggled))
@@ -821,10 +817,10 @@ namespace BookRoom2D.Controls.BookViewer
 
                 // The sheet's third face is hidden for the turn so only the two faces being
                 // flipped are shown.
-                var sheetpaged = (sheet1).FindName("page2") as ContentPresenter;
-                if (sheetpaged != null)
+                var page2 = sheet1.FindName("page2") as ContentPresenter;
+                if (page2 != null)
                 {
-                    sheetpaged.Visibility = Visibility.Hidden;
+                    page2.Visibility = Visibility.Hidden;
                 }
                 sheet0.Visibility = Visibility.Visible;
                 sheet1.Visibility = Visibility.Visible;
@@ -857,10 +853,10 @@ namespace BookRoom2D.Controls.BookViewer
                     return;
                 }
 
-                var sheetpaged = (sheet0).FindName("page2") as ContentPresenter;
-                if (sheetpaged != null)
+                var page2 = sheet0.FindName("page2") as ContentPresenter;
+                if (page2 != null)
                 {
-                    sheetpaged.Visibility = Visibility.Hidden;
+                    page2.Visibility = Visibility.Hidden;
                 }
                 sheet0.Visibility = Visibility.Visible;
                 sheet1.Visibility = Visibility.Visible;
@@ -913,22 +909,8 @@ namespace BookRoom2D.Controls.BookViewer
             ContentPresenter s1pg1 = sheet1.FindName("page1") as ContentPresenter;
             ContentPresenter s1pg2 = sheet1.FindName("page2") as ContentPresenter;
 
-            Visibility sheet0Visible = Visibility.Visible;
-            Visibility sheet1Visible = Visibility.Visible;
-
             sheet1.IsTopRightCornerEnabled = true;
             sheet1.IsBottomRightCornerEnabled = true;
-
-            Visibility pg0Visibility = Visibility.Visible;
-            Visibility pg2Visibility = Visibility.Visible;
-            Visibility pg1Visibility = Visibility.Visible;
-
-            Visibility s1pg0Visibility = Visibility.Visible;
-            Visibility s1pg1Visibility = Visibility.Visible;
-            Visibility s1pg2Visibility = Visibility.Visible;
-
-            UIElement pgcontainer1 =
-                GetTemplateChild("pagecontainer1") as UIElement;
 
             UIElement pgcontainer2 =
                 GetTemplateChild("pagecontainer2") as UIElement;
@@ -1103,16 +1085,16 @@ namespace BookRoom2D.Controls.BookViewer
                     s1pg1.Content = right_page;
                 }
 
-            sheet0.Visibility = sheet0Visible;
-            sheet1.Visibility = sheet1Visible;
+            sheet0.Visibility = Visibility.Visible;
+            sheet1.Visibility = Visibility.Visible;
 
-            pg0.Visibility = pg0Visibility;
-            pg1.Visibility = pg1Visibility;
-            pg2.Visibility = pg2Visibility;
+            pg0.Visibility = Visibility.Visible;
+            pg1.Visibility = Visibility.Visible;
+            pg2.Visibility = Visibility.Visible;
 
-            s1pg0.Visibility = s1pg0Visibility;
-            s1pg1.Visibility = s1pg1Visibility;
-            s1pg2.Visibility = s1pg2Visibility;
+            s1pg0.Visibility = Visibility.Visible;
+            s1pg1.Visibility = Visibility.Visible;
+            s1pg2.Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -1224,18 +1206,18 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void OnLeftPageTurned(object sender, RoutedEventArgs args)
         {
-            BookPage sheet1 =
+            BookPage sheet0 =
                     GetTemplateChild("sheet0") as BookPage;
 
-            if (sheet1 == null)
+            if (sheet0 == null)
             {
                 throw new NotImplementedException("Missing sheet0");
             }
 
-            BookPage sheet2 =
+            BookPage sheet1 =
                     GetTemplateChild("sheet1") as BookPage;
 
-            if (sheet2 == null)
+            if (sheet1 == null)
             {
                 throw new NotImplementedException("Missing sheet1");
             }
@@ -1276,8 +1258,8 @@ namespace BookRoom2D.Controls.BookViewer
             }
 
 
+            sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
-            sheet2.Visibility = Visibility.Hidden;
 
             pgcontainer1.Visibility = Visibility.Visible;
             pgcontainer2.Visibility = Visibility.Visible;
@@ -1299,15 +1281,9 @@ namespace BookRoom2D.Controls.BookViewer
             }
 
 
-            ContentPresenter page0 = (sheet1).FindName("page0") as ContentPresenter;
-            ContentPresenter page1 = (sheet1).FindName("page1") as ContentPresenter;
-            ContentPresenter page2 = (sheet1).FindName("page2") as ContentPresenter;
-
-            ContentPresenter pageds1 = (sheet2).FindName("page0") as ContentPresenter;
-            ContentPresenter pageds2 = (sheet2).FindName("page1") as ContentPresenter;
-            ContentPresenter pageds3 = (sheet2).FindName("page2") as ContentPresenter;
-
-            Grid grid = GetTemplateChild("Grid") as Grid;
+            ContentPresenter page0 = sheet0.FindName("page0") as ContentPresenter;
+            ContentPresenter page1 = sheet0.FindName("page1") as ContentPresenter;
+            ContentPresenter page2 = sheet0.FindName("page2") as ContentPresenter;
 
             // The sheet0 presenters are cleared once the turn ends, so their page visuals are
             // released until the next RefreshSheetsContent.
@@ -1320,18 +1296,18 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void OnRightPageTurned(object sender, RoutedEventArgs args)
         {
-            BookPage sheet1 =
+            BookPage sheet0 =
                     GetTemplateChild("sheet0") as BookPage;
 
-            if (sheet1 == null)
+            if (sheet0 == null)
             {
                 throw new NotImplementedException("Missing sheet0");
             }
 
-            BookPage sheet2 =
+            BookPage sheet1 =
                     GetTemplateChild("sheet1") as BookPage;
 
-            if (sheet2 == null)
+            if (sheet1 == null)
             {
                 throw new NotImplementedException("Missing sheet1");
             }
@@ -1388,8 +1364,8 @@ namespace BookRoom2D.Controls.BookViewer
                 throw new NotImplementedException("Missing RightEdge");
             }
 
+            sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
-            sheet2.Visibility = Visibility.Hidden;
 
             pgcontainer1.Visibility = Visibility.Visible;
             pgcontainer2.Visibility = Visibility.Visible;
@@ -1411,34 +1387,28 @@ namespace BookRoom2D.Controls.BookViewer
                 FrontCover.Visibility = Visibility.Hidden;
                 BackCover.Visibility = Visibility.Hidden;
             }
-            ContentPresenter pageback = (sheet1).FindName("page0") as ContentPresenter;
-            ContentPresenter pagecover = (sheet1).FindName("page1") as ContentPresenter;
-            ContentPresenter pagesecond = (sheet1).FindName("page2") as ContentPresenter;
-
-            ContentPresenter pageds1 = (sheet2).FindName("page0") as ContentPresenter;
-            ContentPresenter pageds2 = (sheet2).FindName("page1") as ContentPresenter;
-            ContentPresenter pageds3 = (sheet2).FindName("page2") as ContentPresenter;
-
-            Grid grid = GetTemplateChild("Grid") as Grid;
+            ContentPresenter page0 = sheet1.FindName("page0") as ContentPresenter;
+            ContentPresenter page1 = sheet1.FindName("page1") as ContentPresenter;
+            ContentPresenter page2 = sheet1.FindName("page2") as ContentPresenter;
 
             // Only sheet1's presenters are cleared after a forward turn.
-            pageds1.Content = null;
-            pageds2.Content = null;
-            pageds3.Content = null;
+            page0.Content = null;
+            page1.Content = null;
+            page2.Content = null;
 
             _isAnimating = false;
         }
 
         private void OnRightPageTurnCancel(object sender, RoutedEventArgs args)
         {
-            BookPage sheet1 =
+            BookPage sheet0 =
                 GetTemplateChild("sheet0") as BookPage;
 
-            BookPage sheet2 =
+            BookPage sheet1 =
                 GetTemplateChild("sheet1") as BookPage;
 
+            sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
-            sheet2.Visibility = Visibility.Hidden;
 
             UIElement pgcontainer1 =
                 GetTemplateChild("pagecontainer1") as UIElement;
@@ -1463,14 +1433,14 @@ namespace BookRoom2D.Controls.BookViewer
 
         private void OnLeftPageTurnCancel(object sender, RoutedEventArgs e)
         {
-            BookPage sheet1 =
+            BookPage sheet0 =
                 GetTemplateChild("sheet0") as BookPage;
 
-            BookPage sheet2 =
+            BookPage sheet1 =
                 GetTemplateChild("sheet1") as BookPage;
 
+            sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
-            sheet2.Visibility = Visibility.Hidden;
 
             UIElement pgcontainer1 =
                 GetTemplateChild("pagecontainer1") as UIElement;
@@ -1500,19 +1470,17 @@ namespace BookRoom2D.Controls.BookViewer
             // the start.
             RefreshSheetsContent();
 
-            var sheet1 =
+            var sheet0 =
                 GetTemplateChild("sheet0") as BookPage;
 
-            var sheet2 =
+            var sheet1 =
                 GetTemplateChild("sheet1") as BookPage;
 
-            if (sheet2 != null)
-                sheet2.Visibility = Visibility.Visible;
+            if (sheet1 != null)
+                sheet1.Visibility = Visibility.Visible;
 
-            GetTemplateChild("pagecontainer2");
-
-            Panel.SetZIndex(sheet1, 0);
-            Panel.SetZIndex(sheet2, 1);
+            Panel.SetZIndex(sheet0, 0);
+            Panel.SetZIndex(sheet1, 1);
         }
 
         private void OnRightPageMouseLeave(object sender, MouseEventArgs e)
@@ -1532,14 +1500,14 @@ namespace BookRoom2D.Controls.BookViewer
 
             RefreshSheetsContent();
 
-            var sheet1 =
+            var sheet0 =
                 GetTemplateChild("sheet0") as BookPage;
 
-            var sheet2 =
+            var sheet1 =
                 GetTemplateChild("sheet1") as BookPage;
 
-            if (sheet1 != null)
-                sheet1.Visibility = Visibility.Visible;
+            if (sheet0 != null)
+                sheet0.Visibility = Visibility.Visible;
 
             var pgcontainer2 =
                 GetTemplateChild("pagecontainer2") as UIElement;
@@ -1549,11 +1517,11 @@ namespace BookRoom2D.Controls.BookViewer
             if (pgcontainer2 != null)
                 pgcontainer2.Visibility = Visibility.Hidden;
 
-            if (sheet2 != null)
-                Panel.SetZIndex(sheet2, 0);
-
             if (sheet1 != null)
-                Panel.SetZIndex(sheet1, 1);
+                Panel.SetZIndex(sheet1, 0);
+
+            if (sheet0 != null)
+                Panel.SetZIndex(sheet0, 1);
         }
 
         #endregion
