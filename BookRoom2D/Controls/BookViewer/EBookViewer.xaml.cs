@@ -137,47 +137,41 @@ namespace BookRoom2D.Controls.BookViewer
         /// </summary>
         public void AnimateToNextPage(bool fromTop, int duration)
         {
-            BookPage view1;
-            BookPage view2;
-
-            view1 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
-            view2 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
-            if (view1 == null || view2 == null)
+            BookPage sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            BookPage sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            if (sheet0 == null || sheet1 == null)
             {
                 return;
             }
 
             // Ensure sheets are visible before starting animation
-            view1.Visibility = Visibility.Visible;
-            view2.Visibility = Visibility.Visible;
+            sheet0.Visibility = Visibility.Visible;
+            sheet1.Visibility = Visibility.Visible;
 
             // The right sheet is raised above the left so its curl covers it.
-            Panel.SetZIndex(view1, 0);
-            Panel.SetZIndex(view2, 1);
-            view2.AutoTurnPage(fromTop ? CornerOrigin.TopRight : CornerOrigin.BottomRight, duration);
+            Panel.SetZIndex(sheet0, 0);
+            Panel.SetZIndex(sheet1, 1);
+            sheet1.AutoTurnPage(fromTop ? CornerOrigin.TopRight : CornerOrigin.BottomRight, duration);
         }
 
         public void AnimateToPreviousPage(bool fromTop, int duration)
         {
-            BookPage view1;
-            BookPage view2;
-
-            view1 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
-            view2 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
-            if (view1 == null || view2 == null)
+            BookPage sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            BookPage sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            if (sheet0 == null || sheet1 == null)
             {
                 return;
             }
 
             // Ensure sheets are visible before starting animation
-            view1.Visibility = Visibility.Visible;
-            view2.Visibility = Visibility.Visible;
+            sheet0.Visibility = Visibility.Visible;
+            sheet1.Visibility = Visibility.Visible;
 
             // This mirrors AnimateToNextPage: the left sheet is raised and turns from a left-hand
             // corner.
-            Panel.SetZIndex(view2, 0);
-            Panel.SetZIndex(view1, 1);
-            view1.AutoTurnPage(fromTop ? CornerOrigin.TopLeft : CornerOrigin.BottomLeft, duration);
+            Panel.SetZIndex(sheet1, 0);
+            Panel.SetZIndex(sheet0, 1);
+            sheet0.AutoTurnPage(fromTop ? CornerOrigin.TopLeft : CornerOrigin.BottomLeft, duration);
         }
 
         /// <summary>
@@ -199,29 +193,17 @@ namespace BookRoom2D.Controls.BookViewer
                 return;
             }
 
-            ContentPresenter Lfirst = sheet0.FindName("page0") as ContentPresenter;
-            ContentPresenter Lsencond = sheet0.FindName("page1") as ContentPresenter;
-            ContentPresenter Lthird = sheet0.FindName("page2") as ContentPresenter;
+            ContentPresenter leftFirst = sheet0.FindName("page0") as ContentPresenter;
+            ContentPresenter leftSecond = sheet0.FindName("page1") as ContentPresenter;
+            ContentPresenter leftThird = sheet0.FindName("page2") as ContentPresenter;
 
-            ContentPresenter Rfirst = sheet1.FindName("page0") as ContentPresenter;
-            ContentPresenter Rsencond = sheet1.FindName("page1") as ContentPresenter;
-            ContentPresenter Rthird = sheet1.FindName("page2") as ContentPresenter;
-
-
-            Visibility sheet0V = Visibility.Visible;
-            Visibility sheet1V = Visibility.Visible;
+            ContentPresenter rightFirst = sheet1.FindName("page0") as ContentPresenter;
+            ContentPresenter rightSecond = sheet1.FindName("page1") as ContentPresenter;
+            ContentPresenter rightThird = sheet1.FindName("page2") as ContentPresenter;
 
             // Both right corners are switched back on at every refresh.
             sheet1.IsTopRightCornerEnabled = true;
             sheet1.IsBottomRightCornerEnabled = true;
-
-            Visibility Lfirstv = Visibility.Visible;
-            Visibility Lsenceondv = Visibility.Visible;
-            Visibility Lthirdv = Visibility.Visible;
-
-            Visibility Rfirstv = Visibility.Visible;
-            Visibility Rsencondv = Visibility.Visible;
-            Visibility Rthirdv = Visibility.Visible;
 
             //get old container
             UIElement oldContainerLV1 = _TwoPageViewer.Template.FindName("pagecontainerF2", _TwoPageViewer) as UIElement;
@@ -232,24 +214,24 @@ namespace BookRoom2D.Controls.BookViewer
             UIElement newContainerRV1 = _TwoPageViewer.Template.FindName("pagecontainer3", _TwoPageViewer) as UIElement;
             UIElement newContainerRV2 = _TwoPageViewer.Template.FindName("pagecontainer4", _TwoPageViewer) as UIElement;
 
-            Lfirst.Content = new PageVisualHost(newContainerLV1);
-            Lsencond.Content = new PageVisualHost(oldContainerLV2);
-            Lthird.Content = new PageVisualHost(oldContainerLV1);
+            leftFirst.Content = new PageVisualHost(newContainerLV1);
+            leftSecond.Content = new PageVisualHost(oldContainerLV2);
+            leftThird.Content = new PageVisualHost(oldContainerLV1);
             sheet0.IsEnabled = true;
 
-            Rfirst.Content = new PageVisualHost(newContainerLV2);
-            Rsencond.Content = new PageVisualHost(newContainerRV1);
-            Rthird.Content = new PageVisualHost(newContainerRV2);
+            rightFirst.Content = new PageVisualHost(newContainerLV2);
+            rightSecond.Content = new PageVisualHost(newContainerRV1);
+            rightThird.Content = new PageVisualHost(newContainerRV2);
 
-            sheet0.Visibility = sheet0V;
-            sheet1.Visibility = sheet1V;
-            Lfirst.Visibility = Lfirstv;
-            Lsencond.Visibility = Lsenceondv;
-            Lthird.Visibility = Lthirdv;
+            sheet0.Visibility = Visibility.Visible;
+            sheet1.Visibility = Visibility.Visible;
+            leftFirst.Visibility = Visibility.Visible;
+            leftSecond.Visibility = Visibility.Visible;
+            leftThird.Visibility = Visibility.Visible;
 
-            Rfirst.Visibility = Rfirstv;
-            Rsencond.Visibility = Rsencondv;
-            Rthird.Visibility = Rthirdv;
+            rightFirst.Visibility = Visibility.Visible;
+            rightSecond.Visibility = Visibility.Visible;
+            rightThird.Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -258,16 +240,13 @@ namespace BookRoom2D.Controls.BookViewer
         /// </summary>
         private void OnLeftPageTurned(object sender, RoutedEventArgs args)
         {
-            BookPage sheet0;
-            BookPage sheet1;
-            sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
-            sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            BookPage sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            BookPage sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
 
             sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
 
-            UIElement nextContainer;
-            nextContainer = _TwoPageViewer.Template.FindName("pagecontainer2", _TwoPageViewer) as UIElement;
+            UIElement nextContainer = _TwoPageViewer.Template.FindName("pagecontainer2", _TwoPageViewer) as UIElement;
             nextContainer.Visibility = Visibility.Visible;
         }
 
@@ -276,16 +255,13 @@ namespace BookRoom2D.Controls.BookViewer
         /// </summary>
         private void OnRightPageTurned(object sender, RoutedEventArgs args)
         {
-            BookPage sheet0;
-            BookPage sheet1;
-            sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
-            sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
+            BookPage sheet0 = _TwoPageViewer.Template.FindName("sheet0", _TwoPageViewer) as BookPage;
+            BookPage sheet1 = _TwoPageViewer.Template.FindName("sheet1", _TwoPageViewer) as BookPage;
 
             sheet0.Visibility = Visibility.Hidden;
             sheet1.Visibility = Visibility.Hidden;
 
-            UIElement nextContainer;
-            nextContainer = _TwoPageViewer.Template.FindName("pagecontainer1", _TwoPageViewer) as UIElement;
+            UIElement nextContainer = _TwoPageViewer.Template.FindName("pagecontainer1", _TwoPageViewer) as UIElement;
             nextContainer.Visibility = Visibility.Visible;
         }
 
@@ -309,19 +285,19 @@ namespace BookRoom2D.Controls.BookViewer
         private void CreateCommandBindings()
         {
             CommandBindings.Add(new CommandBinding(NavigationCommands.NextPage,
-                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+                new ExecutedRoutedEventHandler(OnCommandExecuted)));
             CommandBindings.Add(new CommandBinding(NavigationCommands.PreviousPage,
-                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+                new ExecutedRoutedEventHandler(OnCommandExecuted)));
             CommandBindings.Add(new CommandBinding(NavigationCommands.FirstPage,
-                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+                new ExecutedRoutedEventHandler(OnCommandExecuted)));
             CommandBindings.Add(new CommandBinding(NavigationCommands.LastPage,
-                new ExecutedRoutedEventHandler(ExecutedRoutedEventHandler)));
+                new ExecutedRoutedEventHandler(OnCommandExecuted)));
         }
 
         /// <summary>
         /// FlowDocumentReader执行命令时会调用本函数
         /// </summary>
-        private void ExecutedRoutedEventHandler(object target, ExecutedRoutedEventArgs args)
+        private void OnCommandExecuted(object target, ExecutedRoutedEventArgs args)
         {
             // Empty branches leave those commands without effect when they arrive here.
             if (args.Command == SwitchViewingModeCommand)
@@ -358,7 +334,7 @@ namespace BookRoom2D.Controls.BookViewer
             }
         }
 
-        private static void CanExecuteRoutedEventHandler(object target, CanExecuteRoutedEventArgs args)
+        private static void OnCommandCanExecute(object target, CanExecuteRoutedEventArgs args)
         {
         }
     }
