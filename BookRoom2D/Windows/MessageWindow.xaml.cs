@@ -95,8 +95,8 @@ namespace BookRoom2D.Windows
         /// <returns></returns>
         public static MessageBoxResult Show(Window owner, string message)
         {
-            MessageWindow a = new MessageWindow() { Owner = owner, Message = message };
-            bool? result = a.ShowDialog();
+            MessageWindow window = new MessageWindow() { Owner = owner, Message = message };
+            bool? result = window.ShowDialog();
             // True only after OK. Every other way of closing returns None.
             if (result.Value)
             {
@@ -113,11 +113,11 @@ namespace BookRoom2D.Windows
         public static MessageBoxResult Show(string message)
         {
             // Application.Current.MainWindowを取得しOwnerに設定する
-            MessageWindow a = new MessageWindow()
+            MessageWindow window = new MessageWindow()
             { Owner = Application.Current.MainWindow, Message = message };
 
             // The owner is the main window, so CenterOwner places the box over it.
-            bool? result = a.ShowDialog();
+            bool? result = window.ShowDialog();
             if (result.Value)
             {
                 return MessageBoxResult.OK;
@@ -133,10 +133,10 @@ namespace BookRoom2D.Windows
         /// <returns></returns>
         public static MessageBoxResult Show(string message, string caption)
         {
-            MessageWindow a = new MessageWindow()
+            MessageWindow window = new MessageWindow()
             { Owner = Application.Current.MainWindow, Message = message, Caption = caption };
 
-            bool? result = a.ShowDialog();
+            bool? result = window.ShowDialog();
             if (result.Value)
             {
                 return MessageBoxResult.OK;
@@ -154,7 +154,7 @@ namespace BookRoom2D.Windows
         public static MessageBoxResult Show(string message, string caption, MessageBoxButton button)
         {
             // Cancel is visible for every button value except OK, for example OKCancel or YesNo.
-            MessageWindow a = new MessageWindow()
+            MessageWindow window = new MessageWindow()
             {
                 Owner = Application.Current.MainWindow,
                 Message = message,
@@ -163,7 +163,7 @@ namespace BookRoom2D.Windows
                 btnCancel = { Visibility = button == MessageBoxButton.OK ? Visibility.Collapsed : Visibility.Visible }
             };
 
-            bool? result = a.ShowDialog();
+            bool? result = window.ShowDialog();
             if (result.Value)
             {
                 // These overloads map OK to Yes and any other close to No, whatever button value
@@ -185,7 +185,7 @@ namespace BookRoom2D.Windows
                                             MessageBoxButton button, MessageBoxImage image)
         {
             // This works the same as the three-argument overload.
-            MessageWindow a = new MessageWindow()
+            MessageWindow window = new MessageWindow()
             {
                 Owner = Application.Current.MainWindow,
                 Message = message,
@@ -194,7 +194,7 @@ namespace BookRoom2D.Windows
                 btnCancel = { Visibility = button == MessageBoxButton.OK ? Visibility.Collapsed : Visibility.Visible }
             };
 
-            bool? result = a.ShowDialog();
+            bool? result = window.ShowDialog();
             if (result.Value)
             {
                 return MessageBoxResult.Yes;

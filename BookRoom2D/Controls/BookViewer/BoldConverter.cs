@@ -12,8 +12,8 @@ namespace BookRoom2D.Controls.BookViewer
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			// The value must be a bool. Null or any other type throws an InvalidCastException.
-			var strongInDirection = (bool)value;
-			return strongInDirection ? FontWeights.Bold : FontWeights.Normal;
+			var isBold = (bool)value;
+			return isBold ? FontWeights.Bold : FontWeights.Normal;
 		}
 
 		// Converting back is not supported.

@@ -17,12 +17,12 @@ namespace BookRoom2D.Controls.ContentsTree
 		/// <summary>
 		/// The root node starts expanded, so its children are visible when the tree first appears.
 		/// </summary>
-		public ContentsTreeViewModel(EBookNavElement rootPerson)
+		public ContentsTreeViewModel(EBookNavElement rootChapter)
 		{
-			_rootPerson = new ContentsNodeViewModel(rootPerson) { IsExpanded = true };
+			_rootChapter = new ContentsNodeViewModel(rootChapter) { IsExpanded = true };
 			// This is a one-item list holding only the root, because a TreeView binds its top
 			// level to a collection.
-			_firstGeneration = new ReadOnlyCollection<ContentsNodeViewModel>(new[] { _rootPerson });
+			_firstGeneration = new ReadOnlyCollection<ContentsNodeViewModel>(new[] { _rootChapter });
 			_searchCommand = new SearchTreeCommand(this);
 		}
 
@@ -36,11 +36,11 @@ namespace BookRoom2D.Controls.ContentsTree
 		/// </summary>
 		class SearchTreeCommand : ICommand
 		{
-			private readonly ContentsTreeViewModel _familyTree;
+			private readonly ContentsTreeViewModel _contentsTree;
 
-			public SearchTreeCommand(ContentsTreeViewModel familyTree)
+			public SearchTreeCommand(ContentsTreeViewModel contentsTree)
 			{
-				_familyTree = familyTree;
+				_contentsTree = contentsTree;
 			}
 
 			#region ICommand Members
@@ -58,7 +58,7 @@ namespace BookRoom2D.Controls.ContentsTree
 
 			public void Execute(object parameter)
 			{
-				_familyTree.PerformSearch();
+				_contentsTree.PerformSearch();
 			}
 
 			#endregion
@@ -67,9 +67,9 @@ namespace BookRoom2D.Controls.ContentsTree
 		#endregion // Commands
 
         private readonly ReadOnlyCollection<ContentsNodeViewModel> _firstGeneration;
-		private readonly ContentsNodeViewModel _rootPerson;
+		private readonly ContentsNodeViewModel _rootChapter;
 		private readonly ICommand _searchCommand;
-		private IEnumerator<ContentsNodeViewModel> _matchingPeopleEnumerator;
+		private IEnumerator<ContentsNodeViewModel> _matchingChaptersEnumerator;
 		private string _searchText = string.Empty;
 
 		#region Private Helpers
@@ -93,17 +93,17 @@ namespace BookRoom2D.Controls.ContentsTree
 
 		public void ExpandAll()
 		{
-			ExpandRecursively(_rootPerson, true);
+			ExpandRecursively(_rootChapter, true);
 		}
 
 		public void CollapseAll()
 		{
 			// Collapsing everything and then reopening the root leaves exactly the first level
 			// visible.
-			ExpandRecursively(_rootPerson, false);
+			ExpandRecursively(_rootChapter, false);
 
-			// Expand the Root person only.
-			_rootPerson.IsExpanded = true;
+			// Expand the root chapter only.
+			_rootChapter.IsExpanded = true;
 		}
 
 		#endregion // Operations
@@ -111,8 +111,8 @@ namespace BookRoom2D.Controls.ContentsTree
 		#region Properties
 
         /// <summary>
-        /// Returns a read-only collection containing the first person
-        /// in the family tree, to which the TreeView can bind.
+        /// Returns a read-only collection containing the root chapter
+        /// of the contents, to which the TreeView can bind.
         /// </summary>
         public ReadOnlyCollection<ContentsNodeViewModel> FirstGeneration
         {
@@ -120,7 +120,7 @@ namespace BookRoom2D.Controls.ContentsTree
         }
 
 		/// <summary>
-		/// Returns the command used to execute a search in the family tree.
+		/// Returns the command used to execute a search in the contents.
 		/// </summary>
 		public ICommand SearchCommand
 		{
@@ -139,7 +139,7 @@ namespace BookRoom2D.Controls.ContentsTree
 				_searchText = value;
 				// Dropping the enumerator makes the next search restart from the root with the new
 				// text.
-				_matchingPeopleEnumerator = null;
+				_matchingChaptersEnumerator = null;
 			}
 		}
 
@@ -151,26 +151,26 @@ namespace BookRoom2D.Controls.ContentsTree
 		{
 			// Each run moves on to the next match. Once the matches run out, the search starts
 			// again from the first one.
-			if (_matchingPeopleEnumerator == null || !_matchingPeopleEnumerator.MoveNext())
-				VerifyMatchingPeopleEnumerator();
+			if (_matchingChaptersEnumerator == null || !_matchingChaptersEnumerator.MoveNext())
+				VerifyMatchingChaptersEnumerator();
 
-			if (_matchingPeopleEnumerator != null)
+			if (_matchingChaptersEnumerator != null)
 			{
-			    ContentsNodeViewModel person = _matchingPeopleEnumerator.Current;
+			    ContentsNodeViewModel chapter = _matchingChaptersEnumerator.Current;
 				// This guards against an enumerator left with no current node.
-				if (person == null) return;
-                if (person.Parent != null)
-                    person.Parent.IsExpanded = true;
-				person.IsSelected = true;
+				if (chapter == null) return;
+                if (chapter.Parent != null)
+                    chapter.Parent.IsExpanded = true;
+				chapter.IsSelected = true;
 			}
 		}
 
-		void VerifyMatchingPeopleEnumerator()
+		void VerifyMatchingChaptersEnumerator()
 		{
 		    // FindMatches is lazy, so nodes are visited only as the enumerator advances.
-		    IEnumerable<ContentsNodeViewModel> matches = FindMatches(_searchText, _rootPerson);
-			_matchingPeopleEnumerator = matches.GetEnumerator();
-			if (!_matchingPeopleEnumerator.MoveNext())
+		    IEnumerable<ContentsNodeViewModel> matches = FindMatches(_searchText, _rootChapter);
+			_matchingChaptersEnumerator = matches.GetEnumerator();
+			if (!_matchingChaptersEnumerator.MoveNext())
 			{
                 MessageWindow.Show(
 					"No matching names were found.", "Try Again", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
@@ -180,12 +180,12 @@ namespace BookRoom2D.Controls.ContentsTree
 		/// <summary>
 		/// The walk is depth-first and pre-order: a node is yielded before any of its descendants.
 		/// </summary>
-		static IEnumerable<ContentsNodeViewModel> FindMatches(string searchText, ContentsNodeViewModel person)
+		static IEnumerable<ContentsNodeViewModel> FindMatches(string searchText, ContentsNodeViewModel chapter)
 		{
-			if (person.NameContainsText(searchText))
-				yield return person;
+			if (chapter.NameContainsText(searchText))
+				yield return chapter;
 
-		    foreach (ContentsNodeViewModel child in person.Children)
+		    foreach (ContentsNodeViewModel child in chapter.Children)
 		    {
 			    foreach (ContentsNodeViewModel match in FindMatches(searchText, child))
 				    yield return match;
