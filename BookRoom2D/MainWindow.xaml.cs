@@ -338,15 +338,15 @@ namespace BookRoom2D
             }
             if (!show)
             {
-                TranslateTransform t1 = new TranslateTransform(0, 0);
-                TopPanel_BackGround.RenderTransform = t1;
-                DoubleAnimation w1 = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
-                t1.BeginAnimation(TranslateTransform.XProperty, w1);
+                TranslateTransform transform = new TranslateTransform(0, 0);
+                TopPanel_BackGround.RenderTransform = transform;
+                DoubleAnimation animation = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
+                transform.BeginAnimation(TranslateTransform.XProperty, animation);
                 // The same animation object is reused: X is pinned at 0 first, then the target is
                 // changed to minus the panel height and Y is animated with it.
-                w1.To = -1 * TopPanel_BackGround.ActualHeight;
+                animation.To = -1 * TopPanel_BackGround.ActualHeight;
 
-                w1.Completed += (obj, args) =>
+                animation.Completed += (obj, args) =>
                 {
                     _isToolbarHidden = true;
                     _isToolbarAnimation = false;
@@ -355,26 +355,26 @@ namespace BookRoom2D
                     TopPanel_BackGround.Visibility = Visibility.Hidden;
 
                 };
-                t1.BeginAnimation(TranslateTransform.YProperty, w1);
+                transform.BeginAnimation(TranslateTransform.YProperty, animation);
                 _isToolbarAnimation = true;
             }
             else
             {
                 // The panel starts one full height above its resting place and is made visible
                 // before it slides down, so it is seen entering from the top edge.
-                TranslateTransform t1 = new TranslateTransform(0, -1 * TopPanel_BackGround.ActualHeight);
-                TopPanel_BackGround.RenderTransform = t1;
-                DoubleAnimation w1 = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
-                t1.BeginAnimation(TranslateTransform.XProperty, w1);
+                TranslateTransform transform = new TranslateTransform(0, -1 * TopPanel_BackGround.ActualHeight);
+                TopPanel_BackGround.RenderTransform = transform;
+                DoubleAnimation animation = new DoubleAnimation(0, new Duration(TimeSpan.FromMilliseconds(500)));
+                transform.BeginAnimation(TranslateTransform.XProperty, animation);
                 TopPanel_BackGround.Visibility = Visibility.Visible;
-                w1.Completed += (obj, args) =>
+                animation.Completed += (obj, args) =>
                 {
                     _isToolbarHidden = false;
                     _isToolbarAnimation = false;
                 };
 
-                w1.To = 0;
-                t1.BeginAnimation(TranslateTransform.YProperty, w1);
+                animation.To = 0;
+                transform.BeginAnimation(TranslateTransform.YProperty, animation);
                 _isToolbarAnimation = true;
             }
         }
@@ -459,9 +459,9 @@ namespace BookRoom2D
             base.OnKeyDown(e);
             // GetKeyStates returns flags. Down counts whether or not Toggled is also set. Only the
             // left Ctrl key is checked.
-            var KeyState = Keyboard.GetKeyStates(Key.LeftCtrl);
-            if (KeyState == (KeyStates.Toggled | KeyStates.Down) ||
-                KeyState == KeyStates.Down)
+            var keyState = Keyboard.GetKeyStates(Key.LeftCtrl);
+            if (keyState == (KeyStates.Toggled | KeyStates.Down) ||
+                keyState == KeyStates.Down)
             {
                 // While Ctrl is held, hit testing on desk items is turned off so mouse input goes
                 // to the zoom panel underneath. The hand cursor is set for the whole application
@@ -483,10 +483,10 @@ namespace BookRoom2D
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
-            var KeyState = Keyboard.GetKeyStates(Key.LeftCtrl);
+            var keyState = Keyboard.GetKeyStates(Key.LeftCtrl);
             // The desk is restored only once left Ctrl is no longer down.
-            if (KeyState != (KeyStates.Toggled | KeyStates.Down) &&
-                KeyState != KeyStates.Down)
+            if (keyState != (KeyStates.Toggled | KeyStates.Down) &&
+                keyState != KeyStates.Down)
             {
                 DeskTopCanvas.IsHitTestVisible = true;
                 Mouse.OverrideCursor = null;
@@ -712,7 +712,7 @@ namespace BookRoom2D
 
         private void OnClose(object sender, CancelEventArgs e)
         {
-            Window splash = new Windows.LoadingWindow
+            Windows.LoadingWindow splash = new Windows.LoadingWindow
             {
                 Owner = Application.Current.MainWindow
             };
@@ -725,15 +725,15 @@ namespace BookRoom2D
             // A desk may hold no book.
             if (_myBook != null && _myBook.BookViewer != null)
                 _myBook.BookViewer.SaveAll();
-            ((Windows.LoadingWindow)splash).SetProgress(20);
+            splash.SetProgress(20);
             DispatcherHelper.DoEvents();
             Splasher.Message = "Saving desktop status...";
             SaveDesk("desktop.xml");
-            ((Windows.LoadingWindow)splash).SetProgress(70);
+            splash.SetProgress(70);
             DispatcherHelper.DoEvents();
             Splasher.Message = "Saving desktop items...";
             DeskTopCanvas.Save("desktopitems.xml");
-            ((Windows.LoadingWindow)splash).SetProgress(90);
+            splash.SetProgress(90);
             DispatcherHelper.DoEvents();
             Splasher.Message = "Exiting...";
             // Keeps the last message on screen briefly before the splash closes.
@@ -817,20 +817,20 @@ namespace BookRoom2D
             // the book gives negative offsets.
             if (DeskTopCanvas.Children.Count == 0)
             {
-                SoftCoverBook book1 = new SoftCoverBook();
-                DesktopItem desktopItem1 = new DesktopItem
+                SoftCoverBook book = new SoftCoverBook();
+                DesktopItem bookItem = new DesktopItem
                 {
-                    Content = book1,
+                    Content = book,
                     Width = 1080,
                     Height = 720
                 };
 
-                double left = (DeskTopCanvas.ActualWidth - desktopItem1.Width) / 2;
-                double top = (DeskTopCanvas.ActualHeight - desktopItem1.Height) / 2;
+                double left = (DeskTopCanvas.ActualWidth - bookItem.Width) / 2;
+                double top = (DeskTopCanvas.ActualHeight - bookItem.Height) / 2;
 
-                Canvas.SetLeft(desktopItem1, left);
-                Canvas.SetTop(desktopItem1, top);
-                DeskTopCanvas.Children.Add(desktopItem1);
+                Canvas.SetLeft(bookItem, left);
+                Canvas.SetTop(bookItem, top);
+                DeskTopCanvas.Children.Add(bookItem);
 
             }
 
