@@ -112,7 +112,7 @@ namespace BookRoom2D.Controls.Desktop
 
             foreach (XElement itemXML in itemsXML)
             {
-                DesktopItem item = DeserializeDesktopItem(itemXML, offsetX: 0, OffsetY: 0);
+                DesktopItem item = DeserializeDesktopItem(itemXML, offsetX: 0, offsetY: 0);
                 Children.Add(item);
             }
             InvalidateVisual();
@@ -133,16 +133,17 @@ namespace BookRoom2D.Controls.Desktop
         private static XElement SerializeDesktopItems(IEnumerable<DesktopItem> desktopItems)
         {
             XElement desktopItemsXML = new XElement("DesktopItems",
-                                                    desktopItems.Select(item => new { item, contentXaml = XamlWriter.Save(item.Content) })
-                                                        .Select(a => new { a, transform = XamlWriter.Save(a.item.RenderTransform) })
-                                                        .Select(a => new XElement("DesktopItem",
-                                                                                  new XElement("Left", GetLeft(a.a.item)),
-                                                                                  new XElement("Top", GetTop(a.a.item)),
-                                                                                  new XElement("Width", a.a.item.Width),
-                                                                                  new XElement("Height", a.a.item.Height),
-                                                                                  new XElement("zIndex", GetZIndex(a.a.item)),
-                                                                                  new XElement("Transform", a.transform),
-                                                                                  new XElement("Content", a.a.contentXaml))));
+                                                    from item in desktopItems
+                                                    let contentXaml = XamlWriter.Save(item.Content)
+                                                    let transform = XamlWriter.Save(item.RenderTransform)
+                                                    select new XElement("DesktopItem",
+                                                                        new XElement("Left", GetLeft(item)),
+                                                                        new XElement("Top", GetTop(item)),
+                                                                        new XElement("Width", item.Width),
+                                                                        new XElement("Height", item.Height),
+                                                                        new XElement("zIndex", GetZIndex(item)),
+                                                                        new XElement("Transform", transform),
+                                                                        new XElement("Content", contentXaml)));
             return desktopItemsXML;
         }
 
@@ -151,8 +152,7 @@ namespace BookRoom2D.Controls.Desktop
         /// Element returns null and reading its Value throws. The offsets shift the stored
         /// position; Load passes zero.
         /// </summary>
-        private static DesktopItem DeserializeDesktopItem(XContainer itemXML, double offsetX, double
-            OffsetY)
+        private static DesktopItem DeserializeDesktopItem(XContainer itemXML, double offsetX, double offsetY)
         {
             DesktopItem item = new DesktopItem();
 
@@ -164,7 +164,7 @@ namespace BookRoom2D.Controls.Desktop
                 item.Height = double.Parse(itemXML.Element("Height").Value, CultureInfo.InvariantCulture);
 
                 SetLeft(item, double.Parse(itemXML.Element("Left").Value, CultureInfo.InvariantCulture) + offsetX);
-                SetTop(item, double.Parse(itemXML.Element("Top").Value, CultureInfo.InvariantCulture) + OffsetY);
+                SetTop(item, double.Parse(itemXML.Element("Top").Value, CultureInfo.InvariantCulture) + offsetY);
                 SetZIndex(item, int.Parse(itemXML.Element("zIndex").Value));
 
                 // Content and Transform are stored as XAML text inside the element, so each is
