@@ -13,19 +13,19 @@ namespace BookRoom2D.Common
     {
         public ComboFontPicker()
         {
-            ICollection<FontFamily> ff = Fonts.SystemFontFamilies;
+            ICollection<FontFamily> families = Fonts.SystemFontFamilies;
 
-            if (ff != null)
+            if (families != null)
             {
-                FontFamilyListItem[] tmparr = new FontFamilyListItem[ff.Count];
+                FontFamilyListItem[] listItems = new FontFamilyListItem[families.Count];
                 int i = 0;
-                foreach (FontFamily f in ff)
-                    tmparr[i++] = new FontFamilyListItem(f);
+                foreach (FontFamily f in families)
+                    listItems[i++] = new FontFamilyListItem(f);
 
                 // The items are sorted by display name before adding, case-insensitively in the
                 // current culture, so the list shows in alphabetical order.
-                Array.Sort(tmparr);
-                foreach (FontFamilyListItem item in tmparr)
+                Array.Sort(listItems);
+                foreach (FontFamilyListItem item in listItems)
                     Items.Add(item);
             }
         }

@@ -29,22 +29,22 @@ namespace BookRoom2D.Controls.BookShelf
 
             foreach (var item in MainWindow.RecentReadList.RecentFiles)
             {
-                var fi = new FileInfo(item);
-                BookViewModel b;
+                var file = new FileInfo(item);
+                BookViewModel book;
                 try
                 {
                     // Books on this shelf cannot be dragged.
-                    b = new BookViewModel(fi.FullName, fi.Name) { AllowDrag = false };
+                    book = new BookViewModel(file.FullName, file.Name) { AllowDrag = false };
                 }
                 catch (Exception)
                 {
                     // A file that can no longer be opened is dropped from the recent list and gets
                     // no entry.
-                    MainWindow.RecentReadList.RemoveFile(fi.FullName);
+                    MainWindow.RecentReadList.RemoveFile(file.FullName);
                     continue;
                 }
 
-                Add(b);
+                Add(book);
             }
 
             Mouse.OverrideCursor = null;

@@ -27,7 +27,6 @@ namespace BookRoom2D.Controls.BookShelf
                  ));
 
         /// <summary>
-        /// The CLR wrapper is named ShelfViewModel, but the property is registered as ShelfData.
         /// Setting it only copies its ShelfPath into BookSource, so the list shows a new
         /// ShelfViewModel, not this instance. Null leaves BookSource as it was.
         /// </summary>
@@ -72,7 +71,7 @@ ShelfDataProperty =
                 sc.BookList.ItemsSource = new ShelfViewModel(sc.BookSource);
         }
 
-        public ShelfViewModel ShelfViewModel
+        public ShelfViewModel ShelfData
         {
             set
             {
@@ -89,8 +88,8 @@ ShelfDataProperty =
                                                DependencyPropertyChangedEventArgs e)
         {
             var sc = d as ShelfControl;
-            if (sc != null && sc.ShelfViewModel != null)
-                sc.BookSource = sc.ShelfViewModel.ShelfPath;
+            if (sc != null && sc.ShelfData != null)
+                sc.BookSource = sc.ShelfData.ShelfPath;
 
         }
 

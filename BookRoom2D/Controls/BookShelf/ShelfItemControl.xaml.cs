@@ -92,20 +92,20 @@ namespace BookRoom2D.Controls.BookShelf
         /// </summary>
         public static T FindParent<T>(DependencyObject from) where T : class
         {
-            T ReturnValue = null;
+            T result = null;
 
             DependencyObject parent = VisualTreeHelper.GetParent(from);
 
             if (parent is T)
             {
-                ReturnValue = parent as T;
+                result = parent as T;
             }
             else if (parent != null)
             {
-                ReturnValue = FindParent<T>(parent as DependencyObject);
+                result = FindParent<T>(parent);
             }
 
-            return ReturnValue;
+            return result;
         }
 
         public override void OnApplyTemplate()
@@ -131,12 +131,12 @@ namespace BookRoom2D.Controls.BookShelf
 
             if (item.IsSelected)
             {
-                var shelfVIewModel = item.DataContext as ShelfViewModel;
-                if (shelfVIewModel != null)
+                var shelfViewModel = item.DataContext as ShelfViewModel;
+                if (shelfViewModel != null)
                 {
-                    if (!shelfVIewModel.IsInEditMode)
+                    if (!shelfViewModel.IsInEditMode)
                     {
-                        shelfVIewModel.IsInEditMode = true;
+                        shelfViewModel.IsInEditMode = true;
 
                         e.Handled = true;
                     }

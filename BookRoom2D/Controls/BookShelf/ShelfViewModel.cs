@@ -19,10 +19,10 @@ namespace BookRoom2D.Controls.BookShelf
         private DirectoryInfo _directory;
         // hold the shelf directory path
         private string _path;
-        // hold the shlef name
+        // hold the shelf name
         private string _shelfName;
         // check the shelf selected or not
-        private bool _IsSelected;
+        private bool _isSelected;
         // check the shelf is in edit mode(when renaming)
         private bool _isInEditMode;
 
@@ -224,7 +224,7 @@ namespace BookRoom2D.Controls.BookShelf
 
         public bool IsSelected
         {
-            get { return _IsSelected; }
+            get { return _isSelected; }
         }
 
         public bool IsInEditMode
@@ -244,11 +244,11 @@ namespace BookRoom2D.Controls.BookShelf
             this.ShelfName = name;
         }
 
-        public ShelfViewModel(string path, string name, bool isIneditMode)
+        public ShelfViewModel(string path, string name, bool isInEditMode)
         {
             this.ShelfPath = path;
             this.ShelfName = name;
-            this.IsInEditMode = isIneditMode;
+            this.IsInEditMode = isInEditMode;
         }
 
         /// <summary>
