@@ -46,8 +46,6 @@ namespace BookRoom2D.Controls.BookViewer
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double inValue = (Int32)value;
-            inValue = Math.Min(inValue, 200);
             // The result is always 1.5, whatever the page number.
             return 1.5;
         }
@@ -86,8 +84,6 @@ namespace BookRoom2D.Controls.BookViewer
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double inValue = (Int32)value;
-            inValue = Math.Min(inValue, 200);
             // The result is always 1.5, whatever the page number.
             return 1.5;
         }

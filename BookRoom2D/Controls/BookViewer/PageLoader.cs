@@ -27,17 +27,17 @@ namespace BookRoom2D.Controls.BookViewer
     {
         private const int PagePadding = 10;
         #region fields
-        private FlowDocument _CurrentDocument;
+        private FlowDocument _currentDocument;
         private int _currentChapterIndex;
         private int _pageindex;
 
-        protected int _PageCount;
+        protected int _pageCount;
         #endregion
         #region properties
 
         public int PageCount
         {
-            get { return _PageCount; }
+            get { return _pageCount; }
         }
 
         private EBook _book;
@@ -90,7 +90,7 @@ namespace BookRoom2D.Controls.BookViewer
             {
                 _chapterlist = new List<EBookNavElement>();
                 _pagecountlist = new List<int>();
-                _CurrentDocument = null;
+                _currentDocument = null;
                 _viewer = new FlowDocumentPageViewer();
                 _bookPath = null;
                 return;
@@ -99,11 +99,10 @@ namespace BookRoom2D.Controls.BookViewer
             _book = EBook.Create(bookPath);
             _chapterlist = new List<EBookNavElement>();
             _pagecountlist = new List<int>();
-            EBookNavElement root = _book.ChapterTree;
-            CountChapter(root);
+            CountChapter(_book.ChapterTree);
             if (_chapterlist.Count > 0)
             {
-                _CurrentDocument = GetDocument(_chapterlist[0].Source);
+                _currentDocument = GetDocument(_chapterlist[0].Source);
             }
         }
 
@@ -111,7 +110,7 @@ namespace BookRoom2D.Controls.BookViewer
         {
             _chapterlist = new List<EBookNavElement>();
             _pagecountlist = new List<int>();
-            _CurrentDocument = null;
+            _currentDocument = null;
             _viewer = new FlowDocumentPageViewer();
             _bookPath = null;
         }
@@ -138,13 +137,10 @@ namespace BookRoom2D.Controls.BookViewer
             _pagecountlist = new List<int>();
             _currentChapterIndex = 0;
             _docCache.Clear();
-            var root = _book.ChapterTree;
-
-            EBookNavElement root2 = _book.ChapterTree;
-            CountChapter(root2);
+            CountChapter(_book.ChapterTree);
             if (_chapterlist.Count > 0)
             {
-                _CurrentDocument = GetDocument(_chapterlist[0].Source);
+                _currentDocument = GetDocument(_chapterlist[0].Source);
             }
             return true;
         }
@@ -159,8 +155,7 @@ namespace BookRoom2D.Controls.BookViewer
             {
                 return _docCache[chapterName];
             }
-            var document = _book.GetDocument(chapterName);
-            return document;
+            return _book.GetDocument(chapterName);
         }
 
         /// <summary>
@@ -208,10 +203,10 @@ namespace BookRoom2D.Controls.BookViewer
         {
             if (treeNode.Child.Count != 0)
             {
-                foreach (EBookNavElement son in treeNode.Child)
+                foreach (EBookNavElement child in treeNode.Child)
                 {
-                    _chapterlist.Add(son);
-                    CountChapter(son);
+                    _chapterlist.Add(child);
+                    CountChapter(child);
                 }
             }
         }

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml;
 using BookRoom2D.Common.DragDrop;
-using BookRoom2D.Controls.Decorations;
 
 
 namespace BookRoom2D.Controls.Decorations
@@ -30,17 +29,17 @@ namespace BookRoom2D.Controls.Decorations
         /// </summary>
         public static T FindParent<T>(DependencyObject from) where T : class
         {
-            var res = default(T);
+            var result = default(T);
             var parent = VisualTreeHelper.GetParent(from);
             if (parent is T)
             {
-                res = parent as T;
+                result = parent as T;
             }
             else if (parent != null)
             {
-                res = FindParent<T>(parent);
+                result = FindParent<T>(parent);
             }
-            return res;
+            return result;
         }
 
         public DragDropProviderActions SupportedActions
@@ -87,8 +86,7 @@ namespace BookRoom2D.Controls.Decorations
             {
                 // This returns the ListBoxItem container, not the bound item. It is null if the
                 // hit is outside any item.
-                var listBoxItem = FindParent<ListBoxItem>(hitTestResults.VisualHit);
-                return listBoxItem;
+                return FindParent<ListBoxItem>(hitTestResults.VisualHit);
             }
 
             return null;
@@ -102,8 +100,7 @@ namespace BookRoom2D.Controls.Decorations
             {
                 // This returns the nearest DecorationBase ancestor of the hit element, or null if
                 // there is none.
-                var decoration = FindParent<DecorationBase>(hitTestResults.VisualHit);
-                return decoration;
+                return FindParent<DecorationBase>(hitTestResults.VisualHit);
             }
             return null;
         }

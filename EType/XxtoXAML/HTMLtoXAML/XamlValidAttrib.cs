@@ -1,7 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -75,12 +72,7 @@ namespace EType.XxtoXAML.HTMLtoXAML
                 return false;
             }
 
-            if (list.Contains(attribname))
-            {
-                return true;
-            }
-
-            return false;
+            return list.Contains(attribname);
         }
     }
 }
