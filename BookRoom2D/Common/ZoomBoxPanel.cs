@@ -221,7 +221,7 @@ namespace BookRoom2D.Common
         {
             base.OnMouseWheel(e);
             if (e.Handled) return;
-            ZoomAt(e.GetPosition(this), Math.Pow(ZoomStep, e.Delta / 120.0));
+            ZoomAt(e.GetPosition(this), Math.Pow(ZoomStep, (double)e.Delta / Mouse.MouseWheelDeltaForOneLine));
             e.Handled = true;
         }
 

@@ -13,7 +13,7 @@ namespace BookRoom2D.Controls
 	/// </summary>
 	public partial class SoftCoverBook
 	{
-		#region Priavte Member Vars
+		#region Private Member Vars
 
 		private BookViewer.MultiPageViewer _bookViewer;
 		private bool _isFirstLoad = true;
@@ -43,7 +43,7 @@ namespace BookRoom2D.Controls
 
 		#endregion // Construction
 
-		#region Properities
+		#region Properties
 
 		/// <summary>
 		/// Gets the BookViewer from the Template.

@@ -105,7 +105,7 @@ namespace BookRoom2D.Windows
 
             // The stored size is truncated to int before selection, so 12.5 selects 12.
             this.cbTextSize.SelectedItem = (int) Settings.Default.BookTextSize;
-            this.cbHilightColor.SelectedColor = Settings.Default.BookTextHighlightColor;
+            this.cbHighlightColor.SelectedColor = Settings.Default.BookTextHighlightColor;
 
             // A stored -1 is shown in the picker as NaN.
             if (Settings.Default.PageLineHeight == -1)
@@ -187,7 +187,7 @@ namespace BookRoom2D.Windows
             Settings.Default.BookTextSize = ComboTextToValue(this.cbTextSize, Settings.Default.BookTextSize);
             Settings.Default.PageLineHeight = ComboTextToValue(this.cbPageLineHeight, Settings.Default.PageLineHeight);
             Settings.Default.PageMargin = ComboTextToValue(this.cbPageMargin, Settings.Default.PageMargin);
-            Settings.Default.BookTextHighlightColor = this.cbHilightColor.SelectedColor;
+            Settings.Default.BookTextHighlightColor = this.cbHighlightColor.SelectedColor;
             if (Settings.Default.BookTextBold != ckTextBold.IsChecked.Value)
                 Settings.Default.BookTextBold = ckTextBold.IsChecked.Value;
 

@@ -12,7 +12,7 @@ namespace BookRoom2D.Controls.BookShelf
     /// </summary>
     public class AnimatedWrapPanel : Panel
     {
-        TimeSpan _AnimationLength = TimeSpan.FromMilliseconds(300);
+        TimeSpan _animationLength = TimeSpan.FromMilliseconds(300);
 
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -94,8 +94,8 @@ namespace BookRoom2D.Controls.BookShelf
                 // Each child is arranged at the origin, and only the translation moves it into
                 // place. Compose lets a layout change mid-slide continue from the current
                 // position.
-                trans.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(currLineWidth, _AnimationLength), HandoffBehavior.Compose);
-                trans.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(accumulatedHeight, _AnimationLength), HandoffBehavior.Compose);
+                trans.BeginAnimation(TranslateTransform.XProperty, new DoubleAnimation(currLineWidth, _animationLength), HandoffBehavior.Compose);
+                trans.BeginAnimation(TranslateTransform.YProperty, new DoubleAnimation(accumulatedHeight, _animationLength), HandoffBehavior.Compose);
 
                 currLineWidth += element.DesiredSize.Width;
 
@@ -117,12 +117,12 @@ namespace BookRoom2D.Controls.BookShelf
         /// </summary>
         DoubleAnimation MakeAnimation(double to, double duration, EventHandler endEvent)
         {
-            DoubleAnimation dblanima = new DoubleAnimation(to, TimeSpan.FromMilliseconds(duration));
-            dblanima.AccelerationRatio = 0.2;
-            dblanima.DecelerationRatio = 0.7;
+            DoubleAnimation animation = new DoubleAnimation(to, TimeSpan.FromMilliseconds(duration));
+            animation.AccelerationRatio = 0.2;
+            animation.DecelerationRatio = 0.7;
             if (endEvent != null)
-                dblanima.Completed += endEvent;
-            return dblanima;
+                animation.Completed += endEvent;
+            return animation;
         }
     }
 }
