@@ -20,7 +20,7 @@ namespace BookRoom2D.Controls.BookViewer
     /// <summary>
     /// Interaction logic for EBookViewer.xaml
     /// </summary>
-    public partial class EBookViewer : FlowDocumentReader, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class EBookViewer : FlowDocumentReader
     {
         PageLoader pageLoader;
         public int PageNum;
