@@ -75,12 +75,12 @@ namespace BookRoom2D.Controls.BookViewer
 						// The page is rasterised at 96 DPI, so one bitmap pixel maps to one
 						// device-independent unit. Sizes are truncated, e.g. a page 600.7 wide
 						// gives a 600-pixel bitmap stretched over the 600.7-wide rectangle.
-						var mybmp = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
-						mybmp.Render(page.Visual);
+						var bitmap = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
+						bitmap.Render(page.Visual);
 
 						// The result is a fixed bitmap, so later changes to the page visual do not
 						// show in it.
-						var bitmapBrush = new ImageBrush(mybmp);
+						var bitmapBrush = new ImageBrush(bitmap);
 
 						result.Opacity = 1;
 						using (var drawingContext = result.RenderOpen())
@@ -123,10 +123,10 @@ namespace BookRoom2D.Controls.BookViewer
 				{
 					if (rect.Width > 1 && rect.Height > 1)
 					{
-						var mybmp = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
-						mybmp.Render(page.Visual);
+						var bitmap = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
+						bitmap.Render(page.Visual);
 
-						var bitmapBrush = new ImageBrush(mybmp);
+						var bitmapBrush = new ImageBrush(bitmap);
 
 						result.Opacity = 1;
 						using (var drawingContext = result.RenderOpen())
@@ -173,7 +173,7 @@ namespace BookRoom2D.Controls.BookViewer
 				{
 					if (rect.Width > 1 && rect.Height > 1)
 					{
-					    var mybmp = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
+					    var bitmap = new RenderTargetBitmap((int)rect.Width, (int)rect.Height, 96, 96, PixelFormats.Pbgra32);
 
 					    var fe = ui as FrameworkElement;
 					    Thickness thickOld = fe.Margin;
@@ -181,10 +181,10 @@ namespace BookRoom2D.Controls.BookViewer
 					    // right after.
 					    fe.Margin = new Thickness(0);
 
-						mybmp.Render(ui);
+						bitmap.Render(ui);
 
 						fe.Margin = thickOld;
-						var bitmapBrush = new ImageBrush(mybmp);
+						var bitmapBrush = new ImageBrush(bitmap);
 
 						result.Opacity = 1;
 						using (var drawingContext = result.RenderOpen())
